@@ -1,0 +1,35 @@
+using Photon.Pun;
+using UnityEngine;
+using UnityEngine.Playables;
+
+public class WorldLimit : MonoBehaviour
+{
+    public LevelManager levelManager;
+    public GameObject teleportPoint;
+    public PlayableDirector fade;
+
+    PhotonView photonView;
+
+    void Start()
+    {
+        photonView = GetComponent<PhotonView>();
+    }
+
+    void OnTriggerEnter(Collider other)
+    {
+        PlayerController h = other.GetComponent<PlayerController>();
+        if (other.tag == "Player" && h.photonView.IsMine)
+        {
+            fade.Play();
+            Invoke("Teleport", 1.5f);
+        }
+    }
+
+    public void Teleport()
+    {
+        levelManager.playerController.characterController.enabled = false;
+        levelManager.playerInstance.transform.position = teleportPoint.transform.position;
+        levelManager.playerInstance.transform.rotation = teleportPoint.transform.rotation;
+        levelManager.playerController.characterController.enabled = true;
+    }
+}
