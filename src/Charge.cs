@@ -22,8 +22,6 @@ public class Charge : MonoBehaviour
 
     void LateUpdate()
     {
-        // Each hit resets charged but not the timer, so the light goes out timeMax after the first
-        // hit of a charged run, not the last.
         if (charged)
         {
             time += Time.deltaTime;
@@ -51,6 +49,7 @@ public class Charge : MonoBehaviour
                 if(collision.relativeVelocity.magnitude >= 1.0f)
                 {
                     charged = true;
+                    time = 0;
                 }
             }
         }

@@ -59,14 +59,17 @@ public class Clock : MonoBehaviour
     [PunRPC]
     public void SetClock(float hourCur, float minCur)
     {
-        // sec is really minutes, zero-padded to two digits; 9:05 gives code "905". The hour is not
-        // padded, so code has 3 or 4 digits.
+        // sec is really minutes; hour and minutes are zero-padded to two digits, so 9:05 gives code "0905".
         string sec = minCur.ToString();
         if(minCur < 10)
         {
             sec = 0 + sec;
         }
         string hour = hourCur.ToString();
+        if(hourCur < 10)
+        {
+            hour = 0 + hour;
+        }
         code = hour + sec;
         // Folds 13 to 23 into 1 to 11 for the hour-hand curve. 0 and 12 stay as they are, so the
         // curve has to cover both.

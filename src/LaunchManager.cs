@@ -536,8 +536,8 @@ public class LaunchManager : MonoBehaviourPunCallbacks
                     int player = maps.maxPlayers;
                     map.GetComponent<MapButton>().Initialize(this, nameMap, player.ToString(), mapIconDisable);
                     if(index == 0) map.GetComponent<MapButton>().SetActive();
-                    index++;
                 }
+                index++;
             }
             mapsLoaded = true;
         }

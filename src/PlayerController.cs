@@ -454,7 +454,7 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
             }
 
             energy = Mathf.Clamp(energy, 0f, 100f);
-            UpdateEnergy(energy);
+            status.UpdateEnergy(energy);
 
             if (run == 2f)
             {
@@ -896,6 +896,7 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
     public void UpdateHelth(float _health)
     {
         health = Mathf.Clamp(health + _health, 0f, 100);
+        status.UpdateHelth(health);
 
         if (health < 1f)
         {

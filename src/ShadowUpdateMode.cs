@@ -36,7 +36,7 @@ public class ShadowUpdateMode : MonoBehaviour
         }
     }
 
-    void LiteUpdate()
+    void LateUpdate()
     {
         if (activate)
             HDAdditionalLightData.RequestShadowMapRendering();

@@ -26,11 +26,8 @@ public class Spark : MonoBehaviour
         r.AddRelativeForce(new Vector3(0, 0, 1), ForceMode.Force);
         time += Time.deltaTime;
 
-        // Time is added twice per frame on the owner, so a spark that misses dies after about a
-        // quarter second, not half.
         if (photonView.IsMine && enter == false) 
         {
-            time += Time.deltaTime;
             if (time > 0.5f)
             {
                 PhotonNetwork.Destroy(gameObject);

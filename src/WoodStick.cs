@@ -99,7 +99,7 @@ public class WoodStick : MonoBehaviour
         Debug.Log(r2);
         r2.mass = massChild;
         r.mass = massDefault;
-        pickableObjectChild.rb = r;
+        pickableObjectChild.rb = r2;
 
         pickableObjectChild.hasRigidbody = true;
         pickableObjectChild.Pickable = true;
