@@ -33,6 +33,11 @@ public static class Scenes
         SceneManager.Register(0, "Menu", BuildMenu);
         for (int i = 0; i < maps.Length; i++) SceneManager.Register(i + 1, maps[i], BuildLevel);
         Resources.Register("Player", PlayerPrefab());
+        FirePrefabs();
+        Resources.Register("Explosion", ExplosionPrefab());
+        Resources.Register("Bullet", BulletPrefab());
+        Resources.Register("Wolf", WolfPrefab());
+        Resources.Register("Bees", BeesPrefab());
     }
 
     public static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -188,6 +193,7 @@ public static class Scenes
         var mapButton = map.GetComponent<MapButton>();
         mapButton.previewMapImage = Add<Image>(map, "Preview");
         mapButton.borderMapImage = Add<Image>(map, "Border");
+        mapButton.borderMapImage.enabled = false;
         mapButton.mapButton = map.AddComponent<Button>();
         lm.mapPrefab = map;
         lm.roomNameInputField = Add<TMP_InputField>(canvas, "RoomName");
@@ -214,7 +220,7 @@ public static class Scenes
         ground.layer = LayerMask.NameToLayer("Ground");
         ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
         ground.transform.position = new Vector3(0f, -0.5f, 0f);
-        Child(null, "Surfaces", typeof(SurfaceManager));
+        Add<SurfaceManager>(null, "Surfaces").definedSurfaces = new[] { new SurfaceManager.SurfaceDefinition { name = "Ground", footsteps = new[] { Clip("StepGround", 0.3f) } } };
 
         var go = new GameObject("LevelManager");
         go.AddComponent<PhotonView>();
@@ -264,6 +270,7 @@ public static class Scenes
     static GameObject Bone(GameObject parent, string name, List<Rigidbody> bones, List<Collider> colliders, List<PhotonView> views)
     {
         var bone = Child(parent, name);
+        bone.layer = 9;
         var rb = bone.AddComponent<Rigidbody>();
         rb.isKinematic = true;
         var col = bone.AddComponent<CapsuleCollider>();
@@ -301,6 +308,7 @@ public static class Scenes
             sphere.isTrigger = true;
             trigger.AddComponent<Rigidbody>().isKinematic = true;
             trigger.AddComponent<FingerPartTrigger>();
+            trigger.tag = "Finger";
             fingerTriggers.Add(trigger);
             var fp = part.AddComponent<FingerPart>();
             fp.Trigger = trigger.GetComponent<FingerPartTrigger>();
@@ -323,6 +331,7 @@ public static class Scenes
     {
         var player = Engine.Prefab("Player");
         player.tag = "Player";
+        player.layer = 14;
         var view = player.AddComponent<PhotonView>();
         var pc = player.AddComponent<PlayerController>();
         pc.photonView = view;
@@ -403,9 +412,22 @@ public static class Scenes
         var steps = player.AddComponent<CharacterFootsteps>();
         steps.animatorController = pc.animator;
         Set(steps, "triggeredBy", TriggeredBy.TRAVELED_DISTANCE);
+        Set(steps, "groundLayers", (LayerMask)LayerMask.GetMask("Ground"));
         Set(steps, "audioSource", pc.audioSource);
         pc.characterFootstep = steps;
         return player;
+    }
+
+    // The bomb box's blast: a trigger tagged "Explosion", which kills a player inside it.
+    public static GameObject ExplosionPrefab()
+    {
+        var go = Engine.Prefab("Explosion");
+        go.tag = "Explosion";
+        go.AddComponent<PhotonView>();
+        var col = go.AddComponent<SphereCollider>();
+        col.isTrigger = true;
+        col.radius = 5f;
+        return go;
     }
 
     // A clothing prefab: a skinned mesh bound to bones that Stitcher matches by name on the avatar's skeleton.
@@ -416,5 +438,87 @@ public static class Scenes
         var mesh = Child(cloth, name + "Mesh").AddComponent<SkinnedMeshRenderer>();
         mesh.bones = Array.ConvertAll(bones, b => Child(root, b).transform);
         return cloth;
+    }
+
+    // Fire, food and building prefabs their scripts spawn by name: firewood burning down to coals, the spark of struck
+    // stones, the crafted torch, an installed wood pole, and plain networked pieces (sounds, fried meat, planks, logs).
+    static void FirePrefabs()
+    {
+        foreach (string name in new[] { "Coals", "SoundHitWood", "SoundHitAnimal", "WoodPoleBroken", "MeatFried", "MeatBone", "Plank_01", "Plank_02", "Log_01", "Log_02" })
+            Networked(name);
+        var firewood = Networked("Firewood", "Firewood").AddComponent<Firewood>();
+        firewood.gameObject.AddComponent<BoxCollider>();
+        firewood.photonView = firewood.GetComponent<PhotonView>();
+        firewood.nameCreateObject = "FirewoodBurning";
+        var burning = Networked("FirewoodBurning", "Fire").AddComponent<FirewoodBurning>();
+        burning.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+        burning.photonView = burning.GetComponent<PhotonView>();
+        burning.particleSystem = burning.gameObject.AddComponent<ParticleSystem>();
+        burning.r = burning.gameObject.AddComponent<Rigidbody>();
+        burning.nameCreateObject = "Coals";
+        var spark = Networked("Spark").AddComponent<Spark>();
+        spark.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+        spark.photonView = spark.GetComponent<PhotonView>();
+        spark.r = spark.gameObject.AddComponent<Rigidbody>();
+        var torch = Networked("Torch").AddComponent<Torch>();
+        torch.gameObject.AddComponent<CapsuleCollider>();
+        torch.photonView = torch.GetComponent<PhotonView>();
+        torch.effect = Child(torch.gameObject, "Flame");
+        torch.effect.SetActive(false);
+        torch.particleSystem = torch.effect.AddComponent<ParticleSystem>();
+        var pole = Networked("WoodPoleInstalled", "BuildResInstalled").AddComponent<BuildingResourceInstalled>();
+        pole.gameObject.AddComponent<BoxCollider>();
+        pole.photonView = pole.GetComponent<PhotonView>();
+        pole.nameCreateObject = "WoodPoleBroken";
+        pole.nameSound = "SoundHitWood";
+    }
+
+    static GameObject Networked(string name, string tag = "Untagged")
+    {
+        var go = Engine.Prefab(name);
+        go.tag = tag;
+        go.AddComponent<PhotonView>();
+        go.AddComponent<Destroy>();
+        Resources.Register(name, go);
+        return go;
+    }
+
+    // The gun's shot: a hitscan Bullet that lives as long as its sound.
+    public static GameObject BulletPrefab()
+    {
+        var go = Engine.Prefab("Bullet");
+        var bullet = go.AddComponent<Bullet>();
+        bullet.photonView = go.AddComponent<PhotonView>();
+        bullet.audioSource = go.AddComponent<AudioSource>();
+        bullet.audioSource.clip = Clip("Shot", 0.5f);
+        return go;
+    }
+
+    // A NavMesh animal SpawnAnimal sends out: AnimalController on an agent, seeing players (layer 14).
+    public static GameObject WolfPrefab()
+    {
+        var go = Engine.Prefab("Wolf");
+        go.tag = "Animal";
+        go.AddComponent<PhotonView>();
+        go.AddComponent<UnityEngine.AI.NavMeshAgent>();
+        go.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
+        var ac = go.AddComponent<AnimalController>();
+        ac.animator = go.AddComponent<Animator>();
+        ac.aim = Child(go, "Aim").transform;
+        ac.aim.localPosition = new Vector3(0f, 0f, 0.5f);
+        ac.layers = 1 << 14;
+        ac.audioSource = go.AddComponent<AudioSource>();
+        ac.audioSourceLoop = go.AddComponent<AudioSource>();
+        ac.attackClips = ac.screamClips = new[] { Clip("Bite") };
+        return go;
+    }
+
+    // The swarm AnimalTriggerSpawner releases.
+    public static GameObject BeesPrefab()
+    {
+        var go = Engine.Prefab("Bees");
+        go.AddComponent<PhotonView>();
+        go.AddComponent<Rigidbody>().useGravity = false;
+        return go;
     }
 }

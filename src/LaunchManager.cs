@@ -700,7 +700,7 @@ public class LaunchManager : MonoBehaviourPunCallbacks
                 if(filterMapsDropdown.value == 0 || nameMap == serverCurrentMap) state = true;
                 if(filterStatusSwitchManager.isOn && !entry.GetComponent<ServerButton>().status) state = false;
                 if(filterPasswordSwitchManager.isOn && entry.GetComponent<ServerButton>().password) state = false;
-                if(nameMap == "TRAINING" && !debug || nameMap == "DEVELOPMENT" && !debug) state = false;
+                if(nameMap.ToUpper() == "TRAINING" && !debug || nameMap.ToUpper() == "DEVELOPMENT" && !debug) state = false;
 
                 entry.gameObject.SetActive(state); 
             }

@@ -33,11 +33,11 @@ public abstract class GameTest
         return launch;
     }
 
-    // A level entered the way a user gets there: a new server on the first map, then Start Game.
-    protected static LevelManager Level()
+    // A level entered the way a user gets there: a new (or, saved, a continued) server on the first map, then Start Game.
+    protected static LevelManager Level(bool saved = false)
     {
         var launch = Menu();
-        launch.CreateServer(false);
+        launch.CreateServer(saved);
         launch.OnCreateRoomButtonClicked();
         Engine.Run(0.5f);
         launch.StartGame();

@@ -1,5 +1,4 @@
-// Stand-in for Photon.Pun.PhotonNetwork (Photon PUN 2): an in-process server for this one client, no network; operations
-// answer through callbacks dispatched on the next frame (Engine.onUpdate), in PUN's order.
+// Stand-in for Photon.Pun.PhotonNetwork (Photon PUN 2): an in-process server for this one client; answers arrive as callbacks on the next Engine.onUpdate.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for Photon.Pun views and callbacks (Photon PUN 2): PhotonView (ids, ownership, local RPC dispatch),
-// MonoBehaviourPun(Callbacks), PunRPC, PhotonMessageInfo and an in-order PhotonStream.
+// Stand-in for Photon.Pun views (Photon PUN 2): PhotonView ids, ownership and local RPCs, MonoBehaviourPun(Callbacks), PhotonStream.
 using System;
 using System.Collections.Generic;
 using System.Linq;

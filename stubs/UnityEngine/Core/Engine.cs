@@ -73,6 +73,7 @@ namespace UnityEngine
             }
             foreach (Coroutine co in coroutines.ToList()) if (Due(co, false)) Advance(co);
             Message("LateUpdate");
+            foreach (Camera cam in SceneObjects(typeof(Camera), false)) cam.Render();
             foreach (Coroutine co in coroutines.ToList()) if (Due(co, true)) Advance(co);
             coroutines.RemoveAll(c => c.done);
             foreach (var d in pendingDestroy.Where(d => d.time <= now + 1e-6).ToList())

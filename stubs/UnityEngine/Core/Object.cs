@@ -65,7 +65,8 @@ namespace UnityEngine
                 if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map);
             clone.name = source.name + "(Clone)";
             Transform t = clone.transform;
-            t.SetParent(parent, false);
+            if (parent == null) Engine.Register(clone);
+            else t.SetParent(parent, false);
             if (position.HasValue) t.position = position.Value;
             else if (parent == null) t.position = source.transform.position;
             if (rotation.HasValue) t.rotation = rotation.Value;

@@ -1,4 +1,4 @@
-// Stand-in for the uGUI graphics (Unity UI): Text, Image, ContentSizeFitter, ICanvasRaycastFilter, Canvas and CanvasGroup as plain data.
+// Stand-in for the uGUI graphics (Unity UI): Text, Image, ICanvasRaycastFilter, Canvas and CanvasGroup as plain data; ContentSizeFitter counts layout rebuilds.
 using System;
 
 namespace UnityEngine.EventSystems
@@ -42,7 +42,12 @@ namespace UnityEngine.UI
         public float fillAmount { get => fill; set => fill = Math.Clamp(value, 0f, 1f); }
     }
 
-    public class ContentSizeFitter : EventSystems.UIBehaviour { }
+    public class ContentSizeFitter : EventSystems.UIBehaviour
+    {
+        // How often the fitter marked its layout for rebuild, as it does on enable.
+        [NonSerialized] public int layoutRebuilds;
+        protected internal override void OnEngineEnable() { layoutRebuilds++; }
+    }
 }
 
 namespace UnityEngine

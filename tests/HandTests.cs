@@ -1,0 +1,395 @@
+using System.Linq;
+using HandPhysicsExtenstions;
+using Photon.Pun;
+using Photon.Realtime;
+using RootMotion.FinalIK;
+using UnityEngine;
+using Xunit;
+using static Scenes;
+
+public class HandTests : GameTest
+{
+    // A networked item whose ownership can change hands, as the level's stones and sticks are.
+    static GameObject Item(string tag, Vector3 at, bool body = true, bool pickable = true)
+    {
+        var go = Child(null, tag, typeof(PhotonView), typeof(BoxCollider), typeof(Destroy));
+        go.tag = tag;
+        go.transform.position = at;
+        go.GetComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Takeover;
+        if (body) go.AddComponent<Rigidbody>();
+        if (pickable) go.AddComponent<PickableObject>();
+        return go;
+    }
+
+    static GameObject Target(string tag, params System.Type[] types)
+    {
+        var go = Child(null, tag, types.Concat(new[] { typeof(PhotonView), typeof(BoxCollider) }).ToArray());
+        go.tag = tag;
+        return go;
+    }
+
+    static void Touch(PlayerController p, GameObject item, int finger = 0, string message = "OnTriggerEnter")
+    {
+        p.fingerTriggers[finger].SendMessage(message, item.GetComponent<Collider>());
+    }
+
+    static void Press(bool down) { Input.SetKey(KeyCode.Mouse0, down); Engine.Run(0.06f); }
+
+    // The local player holding the item in the active (left) hand.
+    static GameObject Holding(PlayerController p, string tag)
+    {
+        var item = Item(tag, p.transform.position + Vector3.up);
+        Touch(p, item);
+        Press(true);
+        return item;
+    }
+
+    static void Drop(PlayerController p, GameObject item)
+    {
+        Press(false);
+        Touch(p, item, 0, "OnTriggerExit");
+    }
+
+    static void Hit(GameObject item, Component target, float speed = 3f)
+    {
+        item.SendMessage("OnCollisionEnter", new Collision(target.GetComponent<Collider>(), Vector3.down * speed));
+        Engine.Run(0.32f);
+    }
+
+    static PhotonView Other(PhotonView view)
+    {
+        if (PhotonNetwork.CurrentRoom.GetPlayer(2) == null) PhotonNetwork.Server.PlayerEnters(new Player("Other", 2));
+        view.TransferOwnership(2);
+        return view;
+    }
+
+    // Another client's player standing beside the local one.
+    static PlayerController OtherPlayer()
+    {
+        var other = PhotonNetwork.Instantiate("Player", new Vector3(0f, 0f, 3f), Quaternion.identity).GetComponent<PlayerController>();
+        Other(other.photonView);
+        Engine.Step();
+        return other;
+    }
+
+    [Fact]
+    public void E1_BendingHandGrabsATouchedPickableAndReleaseRestoresItsLayers()
+    {
+        var p = Player();
+        var stone = Item("Stone", p.transform.position + Vector3.up);
+        var part = Child(stone, "Part");
+        part.layer = 5;
+        Touch(p, stone);
+        Press(true);
+        Assert.True(p.leftHandController.attached);
+        Assert.Same(p.leftHandController, stone.GetComponent<AttachedObject>().Controller);
+        Assert.Equal(12, part.layer);
+        Press(false);
+        Assert.False(p.leftHandController.attached);
+        Assert.Null(stone.GetComponent<AttachedObject>());
+        Assert.Equal(5, part.layer);
+        Assert.Equal(0, stone.layer);
+        Assert.Empty(Debug.errors);
+    }
+
+    [Fact]
+    public void E1_FingersIgnoreNonPickablesAndAFistGivesABodilessPickableABody()
+    {
+        var p = Player();
+        var finger = p.leftHandController.Parts.Fingers[0].Parts[0];
+        var plain = Item("Plain", Vector3.zero, pickable: false);
+        var off = Item("Off", Vector3.zero);
+        off.GetComponent<PickableObject>().Pickable = false;
+        var raycastIgnored = Item("Ignored", Vector3.zero);
+        raycastIgnored.layer = 2;
+        var bodiless = Item("Bodiless", Vector3.zero, body: false);
+        foreach (var go in new[] { plain, off, raycastIgnored, bodiless }) Touch(p, go);
+        Assert.Empty(finger.TouchingObjects);
+        Assert.Null(bodiless.GetComponent<Rigidbody>());
+
+        var stone = Item("Stone", Vector3.zero);
+        Touch(p, stone);
+        Assert.True(finger.IsTouchingAnyObject);
+        Touch(p, stone, 0, "OnTriggerExit");
+        Assert.False(finger.IsTouchingAnyObject);
+        Press(true);
+        Assert.False(p.leftHandController.attached);
+
+        Touch(p, bodiless);
+        var body = bodiless.GetComponent<Rigidbody>();
+        Assert.True(body != null && bodiless.GetComponent<PickableObject>().hasRigidbody);
+        Engine.Step();
+        Assert.True(p.leftHandController.attached);
+        Assert.Same(body, bodiless.GetComponent<AttachedObject>().Rigidbody);
+        Assert.Empty(Debug.errors);
+    }
+
+    [Fact]
+    public void E1_AHeldItemBreaksFreeMoreEasilyWhileThePlayerWalks()
+    {
+        var p = Player();
+        var stone = Holding(p, "Stone");
+        var held = stone.GetComponent<AttachedObject>();
+        Assert.Equal(Mathf.Infinity, held.Joint.breakForce);
+        Input.SetAxis("Vertical", 1f);
+        Engine.Run(0.1f);
+        Assert.Equal(5000f, held.Joint.breakForce);
+        Assert.Equal(17, stone.layer);
+        Input.SetAxis("Vertical", 0f);
+        Engine.Run(0.1f);
+        Assert.Equal(50000f, held.Joint.breakForce);
+        Assert.Equal(12, stone.layer);
+    }
+
+    // A zombie whose AI is off: the hit reaches its DamageCollision RPC only.
+    static Zombie NewZombie()
+    {
+        var go = Target("Zombie", typeof(AudioSource), typeof(HitReaction));
+        var z = go.AddComponent<Zombie>();
+        z.enabled = false;
+        z.audioSource = go.GetComponent<AudioSource>();
+        z.hitReaction = go.GetComponent<HitReaction>();
+        z.damageClips = new[] { Clip("Hurt") };
+        var head = Child(go, "Head_M", typeof(BoxCollider), typeof(Rigidbody));
+        head.layer = 20;
+        z.bones = new[] { head.GetComponent<Rigidbody>() };
+        return z;
+    }
+
+    [Fact]
+    public void E2_AHeldStoneHurtsAnotherPlayerAZombieAndAnAnimal()
+    {
+        var p = Player();
+        var stone = Holding(p, "Stone");
+        var other = OtherPlayer();
+        Hit(stone, other.bones[4]);
+        Assert.Equal(1, other.hitReaction.hitCount);
+        Assert.Same(other.colliders[4], other.hitReaction.lastCollider);
+
+        var z = NewZombie();
+        Hit(stone, z.bones[0]);
+        Assert.Equal(50f, z.health);
+        Assert.Same(p.transform, z.target);
+
+        var animal = Target("Animal", typeof(AudioSource)).AddComponent<Animal>();
+        animal.damageClips = new AudioClip[0];
+        animal.audioSource = animal.GetComponent<AudioSource>();
+        Engine.Step();
+        Hit(stone, animal);
+        Assert.Equal(50f, animal.health);
+        Assert.Empty(Debug.errors);
+    }
+
+    [Fact]
+    public void E2_AHeldStoneDamagesWoodABuildingPartAndBreaksALock()
+    {
+        var p = Player();
+        var stone = Holding(p, "Stone");
+        var wood = Target("Wood", typeof(Damage)).GetComponent<Damage>();
+        wood.photonView = wood.GetComponent<PhotonView>();
+        var part = Target("BuildResInstalled", typeof(BuildingResourceInstalled)).GetComponent<BuildingResourceInstalled>();
+        part.photonView = part.GetComponent<PhotonView>();
+        var lockGo = Target("Lock", typeof(GetDamage), typeof(AudioSource), typeof(HingeJoint));
+        var metalLock = lockGo.AddComponent<MetalLock>();
+        lockGo.GetComponent<GetDamage>().photonViewTarget = lockGo.GetComponent<PhotonView>();
+        metalLock.audioSource = lockGo.GetComponent<AudioSource>();
+        metalLock.joint = lockGo.GetComponent<HingeJoint>();
+        metalLock.door = Child(null, "Door", typeof(Rigidbody)).GetComponent<Rigidbody>();
+        metalLock.door.isKinematic = true;
+        metalLock.damageCol = Child(lockGo, "DamageCol");
+        metalLock.shackle = Child(lockGo, "Shackle");
+        metalLock.loop = Child(lockGo, "Loop");
+        Engine.Step();
+        Hit(stone, wood);
+        Assert.Equal(85f, wood.health);
+        Assert.Single(Object.FindObjectsOfType<PhotonView>(), v => v.name == "SoundHitWood(Clone)");
+        Hit(stone, part);
+        Assert.Equal(90f, part.health);
+        Hit(stone, lockGo.transform);
+        Assert.Null(metalLock.shackle.transform.parent);
+        Assert.False(metalLock.door.isKinematic);
+        Assert.Empty(Debug.errors);
+    }
+
+    [Fact]
+    public void E2_StonesSparkABoneOnFatMakesATorchAndAStickStaysInTheGround()
+    {
+        var p = Player();
+        var stone = Holding(p, "Stone");
+        var other = Target("Stone");
+        other.transform.position = new Vector3(1f, 0f, 1f);
+        Hit(stone, other.transform);
+        Assert.True(Vector3.Distance(other.transform.position, Object.FindObjectOfType<Spark>().transform.position) < 0.1f);
+        Drop(p, stone);
+
+        var bone = Holding(p, "AnimalBone");
+        var spawn = Child(bone, "Spawn");
+        var fat = Target("Fat", typeof(Destroy));
+        Engine.Step();
+        Hit(bone, fat.transform);
+        Assert.True(fat == null);
+        Assert.Same(spawn.transform, Object.FindObjectOfType<Torch>().transform.parent);
+        Drop(p, bone);
+
+        var stick = Item("WoodStick", Vector3.zero);
+        stick.AddComponent<WoodStick>();
+        Touch(p, stick);
+        Press(true);
+        Hit(stick, GameObject.Find("Ground").transform);
+        Assert.False(p.leftHandController.attached);
+        Assert.Null(stick.GetComponent<Rigidbody>());
+        Assert.Equal(11, stick.layer);
+        Assert.Empty(Debug.errors);
+    }
+
+    [Fact]
+    public void E2_HitsNeedSpeedControlAndAPauseAndSkipOwnOrDeadBodies()
+    {
+        var p = Player();
+        var stone = Holding(p, "Stone");
+        var z = NewZombie();
+        z.bones[0].name = "Spine";
+        Hit(stone, z.bones[0], 1f);
+        Assert.Equal(100f, z.health);
+        stone.SendMessage("OnCollisionEnter", new Collision(z.bones[0].GetComponent<Collider>(), Vector3.down * 3f));
+        Hit(stone, z.bones[0]);
+        Assert.Equal(95f, z.health);
+        z.dead = true;
+        Hit(stone, z.bones[0]);
+        Assert.Equal(95f, z.health);
+
+        Hit(stone, p.bones[4]);
+        Assert.Equal(0, p.hitReaction.hitCount);
+        var other = OtherPlayer();
+        other.dead = true;
+        Hit(stone, other.bones[4]);
+        Assert.Equal(0, other.hitReaction.hitCount);
+
+        Drop(p, stone);
+        var stick = Holding(p, "WoodStick");
+        stick.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        Hit(stick, GameObject.Find("Ground").transform);
+        Assert.NotNull(stick.GetComponent<AttachedObject>());
+        Input.SetButton("Switching Hands", true);
+        Engine.Step();
+        z.dead = false;
+        Hit(stick, z.bones[0]);
+        Assert.Equal(95f, z.health);
+        Assert.Empty(Debug.errors);
+    }
+
+    [Fact]
+    public void E3_AFuseSlidesIntoItsSocketPowersTheFuseBoxAndPullingItOutCutsIt()
+    {
+        var p = Player();
+        var box = Target("FuseBox", typeof(FuseBox)).GetComponent<FuseBox>();
+        var socket = Child(Child(box.gameObject, "Sockets"), "SocketA", typeof(BoxCollider));
+        socket.tag = "FuseA";
+        socket.transform.position = p.transform.position + new Vector3(0f, 1f, 1f);
+        var fuse = Holding(p, "Fuse");
+        var attach = fuse.AddComponent<AttachObject>();
+        attach.attachable = true;
+        attach.attachTargetTag = "FuseA";
+        attach.attachEvent = "AttachedA";
+        attach.gameObjects = new GameObject[0];
+        Engine.Step();
+        fuse.SendMessage("OnTriggerEnter", socket.GetComponent<Collider>());
+        Engine.Run(2f);
+        Assert.True(box.stateA);
+        Assert.True(attach.attached);
+        Assert.False(p.leftHandController.attached);
+        Assert.True(Vector3.Distance(socket.transform.position, fuse.transform.position) < 0.001f);
+        Assert.Null(fuse.GetComponent<Rigidbody>());
+
+        Press(false);
+        Press(true);
+        Touch(p, fuse);
+        Engine.Step();
+        Assert.True(p.leftHandController.attached);
+        fuse.SendMessage("OnTriggerExit", socket.GetComponent<Collider>());
+        Assert.False(box.stateA);
+        Assert.False(attach.attached);
+        Assert.Empty(Debug.errors);
+    }
+
+    [Fact]
+    public void E3_AnItemThatIsNotAttachableIsUsedUpAndCanSwitchAnObjectOn()
+    {
+        var p = Player();
+        var target = Target("Generator", typeof(AttachObjectActivate)).GetComponent<AttachObjectActivate>();
+        target.objectActivate = Child(target.gameObject, "Light");
+        target.objectActivate.SetActive(false);
+        var socket = Child(Child(target.gameObject, "Sockets"), "Socket", typeof(BoxCollider));
+        socket.tag = "Canister";
+        var wrong = Child(null, "Other", typeof(BoxCollider));
+        wrong.tag = "FuseA";
+        var canister = Holding(p, "Canister");
+        var attach = canister.AddComponent<AttachObject>();
+        attach.attachTargetTag = "Canister";
+        attach.attachEvent = "ObjectActivatation";
+        attach.gameObjects = new[] { Child(canister, "Handle") };
+        Engine.Step();
+        canister.SendMessage("OnTriggerEnter", wrong.GetComponent<Collider>());
+        Engine.Run(0.2f);
+        Assert.True(p.leftHandController.attached);
+        canister.SendMessage("OnTriggerEnter", socket.GetComponent<Collider>());
+        Engine.Run(0.1f);
+        Assert.Equal(17, attach.gameObjects[0].layer);
+        Engine.Run(2f);
+        Assert.True(target.objectActivate.activeSelf);
+        Assert.True(canister == null);
+        Assert.Empty(Debug.errors);
+    }
+
+    [Fact]
+    public void E4_TheLocalPlayersTouchTakesOwnershipAndOnlyTheOwnerSimulates()
+    {
+        var p = Player();
+        var ragdoll = Item("Ragdoll", Vector3.zero);
+        var limb = Other(Child(ragdoll, "Limb", typeof(PhotonView)).GetComponent<PhotonView>());
+        limb.OwnershipTransfer = OwnershipOption.Takeover;
+        var view = Other(ragdoll.GetComponent<PhotonView>());
+        var request = ragdoll.AddComponent<RequestOwnershipObject>();
+        request.photonViewTargets = new[] { limb };
+        var other = OtherPlayer();
+        var body = ragdoll.GetComponent<Rigidbody>();
+        Assert.True(body.isKinematic && !body.useGravity);
+        ragdoll.SendMessage("OnTriggerEnter", other.trigger);
+        Assert.False(view.IsMine);
+        ragdoll.SendMessage("OnCollisionEnter", new Collision(p.colliders[1], Vector3.zero));
+        Assert.True(view.IsMine && limb.IsMine);
+        Engine.Step();
+        Assert.True(!body.isKinematic && body.useGravity);
+    }
+
+    [Fact]
+    public void E4_GrabbingTakesAnItemAndLosingItLaterLetsGo()
+    {
+        var p = Player();
+        var stone = Item("Stone", Vector3.zero);
+        var view = Other(stone.GetComponent<PhotonView>());
+        Touch(p, stone);
+        Press(true);
+        Assert.True(view.IsMine);
+        Other(view);
+        Touch(p, stone, 0, "OnTriggerExit");
+        Engine.Run(0.5f);
+        Assert.True(p.leftHandController.attached);
+        Engine.Run(0.6f);
+        Assert.False(p.leftHandController.attached);
+        Assert.Null(stone.GetComponent<AttachedObject>());
+    }
+
+    [Fact]
+    public void E5_TheHandCameraFollowsItsTarget()
+    {
+        var p = Player();
+        var cam = Child(null, "HandCamera", typeof(Camera)).AddComponent<HandPhysicsCamera>();
+        cam.CameraTarget = p.foreamL.transform;
+        Engine.Step();
+        var goal = cam.CameraTarget.position + cam.PositionOffset;
+        Assert.True(goal * 0.2f == cam.transform.position);
+        Engine.Run(2f);
+        Assert.True(Vector3.Distance(goal, cam.transform.position) < 0.01f);
+    }
+}
