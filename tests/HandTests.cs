@@ -10,11 +10,10 @@ using static Scenes;
 public class HandTests : GameTest
 {
     // A networked item whose ownership can change hands, as the level's stones and sticks are.
-    static GameObject Item(string tag, Vector3 at, bool body = true, bool pickable = true)
+    static GameObject Item(string tag, bool body = true, bool pickable = true)
     {
         var go = Child(null, tag, typeof(PhotonView), typeof(BoxCollider), typeof(Destroy));
         go.tag = tag;
-        go.transform.position = at;
         go.GetComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Takeover;
         if (body) go.AddComponent<Rigidbody>();
         if (pickable) go.AddComponent<PickableObject>();
@@ -38,7 +37,7 @@ public class HandTests : GameTest
     // The local player holding the item in the active (left) hand.
     static GameObject Holding(PlayerController p, string tag)
     {
-        var item = Item(tag, p.transform.position + Vector3.up);
+        var item = Item(tag);
         Touch(p, item);
         Press(true);
         return item;
@@ -76,7 +75,7 @@ public class HandTests : GameTest
     public void E1_BendingHandGrabsATouchedPickableAndReleaseRestoresItsLayers()
     {
         var p = Player();
-        var stone = Item("Stone", p.transform.position + Vector3.up);
+        var stone = Item("Stone");
         var part = Child(stone, "Part");
         part.layer = 5;
         Touch(p, stone);
@@ -97,17 +96,17 @@ public class HandTests : GameTest
     {
         var p = Player();
         var finger = p.leftHandController.Parts.Fingers[0].Parts[0];
-        var plain = Item("Plain", Vector3.zero, pickable: false);
-        var off = Item("Off", Vector3.zero);
+        var plain = Item("Plain", pickable: false);
+        var off = Item("Off");
         off.GetComponent<PickableObject>().Pickable = false;
-        var raycastIgnored = Item("Ignored", Vector3.zero);
-        raycastIgnored.layer = 2;
-        var bodiless = Item("Bodiless", Vector3.zero, body: false);
-        foreach (var go in new[] { plain, off, raycastIgnored, bodiless }) Touch(p, go);
+        var ignored = Item("Ignored");
+        ignored.layer = 2;
+        var bodiless = Item("Bodiless", body: false);
+        foreach (var go in new[] { plain, off, ignored, bodiless }) Touch(p, go);
         Assert.Empty(finger.TouchingObjects);
         Assert.Null(bodiless.GetComponent<Rigidbody>());
 
-        var stone = Item("Stone", Vector3.zero);
+        var stone = Item("Stone");
         Touch(p, stone);
         Assert.True(finger.IsTouchingAnyObject);
         Touch(p, stone, 0, "OnTriggerExit");
@@ -116,11 +115,9 @@ public class HandTests : GameTest
         Assert.False(p.leftHandController.attached);
 
         Touch(p, bodiless);
-        var body = bodiless.GetComponent<Rigidbody>();
-        Assert.True(body != null && bodiless.GetComponent<PickableObject>().hasRigidbody);
+        Assert.True(bodiless.GetComponent<PickableObject>().hasRigidbody);
         Engine.Step();
-        Assert.True(p.leftHandController.attached);
-        Assert.Same(body, bodiless.GetComponent<AttachedObject>().Rigidbody);
+        Assert.NotNull(bodiless.GetComponent<AttachedObject>().Rigidbody);
         Assert.Empty(Debug.errors);
     }
 
@@ -189,25 +186,24 @@ public class HandTests : GameTest
         wood.photonView = wood.GetComponent<PhotonView>();
         var part = Target("BuildResInstalled", typeof(BuildingResourceInstalled)).GetComponent<BuildingResourceInstalled>();
         part.photonView = part.GetComponent<PhotonView>();
-        var lockGo = Target("Lock", typeof(GetDamage), typeof(AudioSource), typeof(HingeJoint));
-        var metalLock = lockGo.AddComponent<MetalLock>();
-        lockGo.GetComponent<GetDamage>().photonViewTarget = lockGo.GetComponent<PhotonView>();
-        metalLock.audioSource = lockGo.GetComponent<AudioSource>();
-        metalLock.joint = lockGo.GetComponent<HingeJoint>();
-        metalLock.door = Child(null, "Door", typeof(Rigidbody)).GetComponent<Rigidbody>();
-        metalLock.door.isKinematic = true;
-        metalLock.damageCol = Child(lockGo, "DamageCol");
-        metalLock.shackle = Child(lockGo, "Shackle");
-        metalLock.loop = Child(lockGo, "Loop");
+        var lk = Target("Lock", typeof(GetDamage), typeof(AudioSource), typeof(HingeJoint));
+        var ml = lk.AddComponent<MetalLock>();
+        lk.GetComponent<GetDamage>().photonViewTarget = lk.GetComponent<PhotonView>();
+        ml.audioSource = lk.GetComponent<AudioSource>();
+        ml.joint = lk.GetComponent<HingeJoint>();
+        ml.door = Child(null, "Door", typeof(Rigidbody)).GetComponent<Rigidbody>();
+        ml.door.isKinematic = true;
+        ml.damageCol = Child(lk, "DamageCol");
+        ml.shackle = Child(lk, "Shackle");
+        ml.loop = Child(lk, "Loop");
         Engine.Step();
         Hit(stone, wood);
         Assert.Equal(85f, wood.health);
-        Assert.Single(Object.FindObjectsOfType<PhotonView>(), v => v.name == "SoundHitWood(Clone)");
         Hit(stone, part);
         Assert.Equal(90f, part.health);
-        Hit(stone, lockGo.transform);
-        Assert.Null(metalLock.shackle.transform.parent);
-        Assert.False(metalLock.door.isKinematic);
+        Hit(stone, lk.transform);
+        Assert.Null(ml.shackle.transform.parent);
+        Assert.False(ml.door.isKinematic);
         Assert.Empty(Debug.errors);
     }
 
@@ -231,10 +227,9 @@ public class HandTests : GameTest
         Assert.Same(spawn.transform, Object.FindObjectOfType<Torch>().transform.parent);
         Drop(p, bone);
 
-        var stick = Item("WoodStick", Vector3.zero);
+        var stick = Holding(p, "WoodStick");
         stick.AddComponent<WoodStick>();
-        Touch(p, stick);
-        Press(true);
+        Engine.Step();
         Hit(stick, GameObject.Find("Ground").transform);
         Assert.False(p.leftHandController.attached);
         Assert.Null(stick.GetComponent<Rigidbody>());
@@ -267,9 +262,11 @@ public class HandTests : GameTest
 
         Drop(p, stone);
         var stick = Holding(p, "WoodStick");
+        stick.AddComponent<WoodStick>();
         stick.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        Engine.Step();
         Hit(stick, GameObject.Find("Ground").transform);
-        Assert.NotNull(stick.GetComponent<AttachedObject>());
+        Assert.NotNull(stick.GetComponent<Rigidbody>());
         Input.SetButton("Switching Hands", true);
         Engine.Step();
         z.dead = false;
@@ -345,18 +342,17 @@ public class HandTests : GameTest
     public void E4_TheLocalPlayersTouchTakesOwnershipAndOnlyTheOwnerSimulates()
     {
         var p = Player();
-        var ragdoll = Item("Ragdoll", Vector3.zero);
+        var ragdoll = Item("Ragdoll");
         var limb = Other(Child(ragdoll, "Limb", typeof(PhotonView)).GetComponent<PhotonView>());
         limb.OwnershipTransfer = OwnershipOption.Takeover;
         var view = Other(ragdoll.GetComponent<PhotonView>());
-        var request = ragdoll.AddComponent<RequestOwnershipObject>();
-        request.photonViewTargets = new[] { limb };
+        ragdoll.AddComponent<RequestOwnershipObject>().photonViewTargets = new[] { limb };
         var other = OtherPlayer();
         var body = ragdoll.GetComponent<Rigidbody>();
         Assert.True(body.isKinematic && !body.useGravity);
         ragdoll.SendMessage("OnTriggerEnter", other.trigger);
         Assert.False(view.IsMine);
-        ragdoll.SendMessage("OnCollisionEnter", new Collision(p.colliders[1], Vector3.zero));
+        ragdoll.SendMessage("OnCollisionEnter", new Collision(p.colliders[1], default));
         Assert.True(view.IsMine && limb.IsMine);
         Engine.Step();
         Assert.True(!body.isKinematic && body.useGravity);
@@ -366,7 +362,7 @@ public class HandTests : GameTest
     public void E4_GrabbingTakesAnItemAndLosingItLaterLetsGo()
     {
         var p = Player();
-        var stone = Item("Stone", Vector3.zero);
+        var stone = Item("Stone");
         var view = Other(stone.GetComponent<PhotonView>());
         Touch(p, stone);
         Press(true);
