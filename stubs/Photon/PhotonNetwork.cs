@@ -21,7 +21,6 @@ namespace Photon.Pun
         public bool FailNextConnect;
         internal readonly List<Room> rooms = new List<Room>();
 
-        public IEnumerable<Room> Rooms { get { return rooms; } }
         internal Room Find(string name) { return rooms.FirstOrDefault(r => r.Name == name); }
         internal List<RoomInfo> Listing() { return rooms.Where(r => r.IsVisible).Select(r => r.Listing(false)).ToList(); }
 
@@ -84,8 +83,6 @@ namespace Photon.Pun
         public static LocalServer Server { get; private set; }
         public static ServerSettings PhotonServerSettings { get; set; }
         public static bool AutomaticallySyncScene { get; set; }
-        public static int SendRate { get; set; }
-        public static int SerializationRate { get; set; }
         public static Player LocalPlayer { get; private set; }
         public static Room CurrentRoom { get; private set; }
         public static string CloudRegion { get; private set; }
@@ -107,27 +104,17 @@ namespace Photon.Pun
             Server = new LocalServer();
             PhotonServerSettings = new ServerSettings();
             AutomaticallySyncScene = false;
-            SendRate = 30; SerializationRate = 10;
             LocalPlayer = new Player("", -1);
             CurrentRoom = null;
             CloudRegion = null;
         }
 
-        public static ClientState NetworkClientState { get { return state; } }
         public static bool IsConnected { get { return connected || offline; } }
-        public static bool IsConnectedAndReady
-        {
-            get { return IsConnected && (state == ClientState.ConnectedToNameServer || state == ClientState.ConnectedToMasterServer || state == ClientState.JoinedLobby || state == ClientState.Joined); }
-        }
         public static bool InLobby { get { return state == ClientState.JoinedLobby; } }
         public static bool InRoom { get { return state == ClientState.Joined && CurrentRoom != null; } }
         public static bool IsMasterClient { get { return offline || (CurrentRoom != null && CurrentRoom.MasterClientId == LocalPlayer.ActorNumber); } }
-        public static Player MasterClient { get { return CurrentRoom?.GetPlayer(CurrentRoom.MasterClientId); } }
-        public static string NickName { get { return LocalPlayer.NickName; } set { LocalPlayer.NickName = value; } }
         public static Player[] PlayerList { get { return CurrentRoom == null ? new Player[0] : CurrentRoom.Players.Values.OrderBy(p => p.ActorNumber).ToArray(); } }
-        public static Player[] PlayerListOthers { get { return PlayerList.Where(p => p != LocalPlayer).ToArray(); } }
         public static double Time { get { return IsConnected ? UnityEngine.Time.time : 0.0; } }
-        public static int CountOfRooms { get { return Server.rooms.Count; } }
         public static int CountOfPlayers { get { return Server.rooms.Sum(r => r.PlayerCount) + (connected && CurrentRoom == null ? 1 : 0); } }
         public static int GetPing() { return connected ? Server.Regions.FirstOrDefault(r => r.Code == CloudRegion)?.Ping ?? 0 : 0; }
 
@@ -380,14 +367,6 @@ namespace Photon.Pun
                     Send<IConnectionCallbacks>(t => t.OnConnectedToMaster());
                 });
             });
-            return true;
-        }
-
-        public static bool SetMasterClient(Player masterClientPlayer)
-        {
-            if (!InRoom || !IsMasterClient || CurrentRoom.GetPlayer(masterClientPlayer.ActorNumber) != masterClientPlayer) return false;
-            CurrentRoom.MasterClientId = masterClientPlayer.ActorNumber;
-            Callback<IInRoomCallbacks>(t => t.OnMasterClientSwitched(masterClientPlayer));
             return true;
         }
 

@@ -35,7 +35,6 @@ namespace Photon.Pun
         readonly List<object> data;
         int read;
         public bool IsWriting { get; private set; }
-        public bool IsReading { get { return !IsWriting; } }
         public int Count { get { return data.Count; } }
 
         public PhotonStream(bool write, object[] incomingData = null)
@@ -65,7 +64,6 @@ namespace Photon.Pun
         [NonSerialized] int ownerActorNr;
         public ViewSynchronization Synchronization = ViewSynchronization.UnreliableOnChange;
         public OwnershipOption OwnershipTransfer = OwnershipOption.Fixed;
-        public List<Component> ObservedComponents = new List<Component>();
         [field: NonSerialized] public int InstantiationId { get; private set; }
         [field: NonSerialized] public object[] InstantiationData { get; private set; }
 

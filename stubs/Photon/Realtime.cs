@@ -12,7 +12,6 @@ namespace Photon.Realtime
         internal Room room;
         public string NickName { get; set; }
         public int ActorNumber { get; internal set; }
-        public string UserId { get; set; } = Guid.NewGuid().ToString();
         public Hashtable CustomProperties { get; internal set; } = new Hashtable();
         public bool IsLocal { get { return this == PhotonNetwork.LocalPlayer; } }
         public bool IsMasterClient { get { return room != null && room.MasterClientId == ActorNumber; } }
@@ -157,7 +156,6 @@ namespace Photon.Realtime
         readonly List<Region> network;
         public List<Region> EnabledRegions { get; private set; }
         public Region BestRegion { get { return EnabledRegions.Where(r => r.Ping < int.MaxValue).OrderBy(r => r.Ping).FirstOrDefault(); } }
-        public string SummaryToCache { get { return BestRegion == null ? null : BestRegion.Code + ";" + BestRegion.Ping; } }
 
         internal RegionHandler(List<Region> network)
         {
@@ -176,13 +174,11 @@ namespace Photon.Realtime
     }
 
     public enum ReceiverGroup { Others, All, MasterClient }
-    public enum EventCaching { DoNotCache, AddToRoomCache, AddToRoomCacheGlobal, RemoveFromRoomCache }
 
     public class RaiseEventOptions
     {
         public static readonly RaiseEventOptions Default = new RaiseEventOptions();
         public ReceiverGroup Receivers;
-        public EventCaching CachingOption;
     }
 
     public class AppSettings

@@ -71,10 +71,9 @@ namespace UnityEngine
                 if (inv.repeat > 0) invokes.Add((inv.target, inv.method, inv.time + inv.repeat, inv.repeat));
                 Call(inv.target, inv.method, null);
             }
-            foreach (Coroutine co in coroutines.ToList()) if (Due(co, false)) Advance(co);
+            foreach (Coroutine co in coroutines.ToList()) if (Due(co)) Advance(co);
             Message("LateUpdate");
-            foreach (Camera cam in SceneObjects(typeof(Camera), false)) cam.Render();
-            foreach (Coroutine co in coroutines.ToList()) if (Due(co, true)) Advance(co);
+            foreach (Camera cam in SceneObjects(typeof(Camera))) cam.Render();
             coroutines.RemoveAll(c => c.done);
             foreach (var d in pendingDestroy.Where(d => d.time <= now + 1e-6).ToList())
             {
@@ -112,11 +111,11 @@ namespace UnityEngine
             foreach (Transform c in g.transform.children.ToList()) Collect(c.gameObject, list);
         }
 
-        internal static IEnumerable<Object> SceneObjects(Type type, bool includeInactive)
+        internal static IEnumerable<Object> SceneObjects(Type type)
         {
-            var gos = AllObjects().Where(g => includeInactive || g.activeInHierarchy);
+            var gos = AllObjects().Where(g => g.activeInHierarchy);
             if (typeof(GameObject).IsAssignableFrom(type)) return gos.Cast<Object>().ToList();
-            return gos.SelectMany(g => g.Live()).Where(c => type.IsInstanceOfType(c) && (includeInactive || c.IsEnabled || !(c is Behaviour))).Cast<Object>().ToList();
+            return gos.SelectMany(g => g.Live()).Where(c => type.IsInstanceOfType(c) && c.IsEnabled).Cast<Object>().ToList();
         }
 
         internal static void Register(GameObject g) { if (!g.isAsset && !roots.Contains(g)) roots.Add(g); }
@@ -165,7 +164,7 @@ namespace UnityEngine
                 foreach (Component c in d.Live().ToList())
                 {
                     if (c.awoken && c.IsEnabled) EnableChanged(c, false);
-                    if (c is MonoBehaviour b) coroutines.ForEach(co => { if (co.owner == b) co.done = true; });
+                    if (c is MonoBehaviour b) StopCoroutine(b, null);
                 }
         }
 
@@ -199,7 +198,7 @@ namespace UnityEngine
             c.destroyed = true;
             if (c is MonoBehaviour b)
             {
-                coroutines.ForEach(co => { if (co.owner == b) co.done = true; });
+                StopCoroutine(b, null);
                 invokes.RemoveAll(i => i.target == b);
             }
         }
@@ -235,8 +234,6 @@ namespace UnityEngine
         }
 
         internal static void AddInvoke(MonoBehaviour b, string method, float time, float repeat) { invokes.Add((b, method, now + time, repeat)); }
-        internal static void CancelInvoke(MonoBehaviour b, string method) { invokes.RemoveAll(i => i.target == b && (method == null || i.method == method)); }
-        internal static bool IsInvoking(MonoBehaviour b, string method) { return invokes.Any(i => i.target == b && (method == null || i.method == method)); }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -247,26 +244,18 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine co, IEnumerator routine, string method = null)
+        // Stops the owner's coroutine started with this routine, or all of the owner's coroutines when routine is null.
+        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             foreach (Coroutine c in coroutines)
-                if (c.owner == owner && (c == co || (routine != null && c.routine == routine) || method == "*" ||
-                    (method != null && c.routine.GetType().Name.Contains("<" + method + ">"))))
-                    c.done = true;
+                if (c.owner == owner && (routine == null || c.routine == routine)) c.done = true;
         }
 
-        static bool Due(Coroutine co, bool endOfFrame)
+        static bool Due(Coroutine co)
         {
             if (co.done) return false;
             if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { co.done = true; return false; }
-            switch (co.waitingOn)
-            {
-                case WaitForEndOfFrame _: return endOfFrame;
-                case Coroutine other: return !endOfFrame && other.done;
-                case double until: return !endOfFrame && now + 1e-6 >= until;
-                case int frame: return !endOfFrame && Time.frameCount >= frame;
-                default: return !endOfFrame;
-            }
+            return co.waitingOn is double until ? now + 1e-6 >= until : Time.frameCount >= (int)co.waitingOn;
         }
 
         static void Advance(Coroutine co)
@@ -281,7 +270,6 @@ namespace UnityEngine
                 object y = top.Current;
                 if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 if (y is WaitForSeconds w) co.waitingOn = now + w.seconds;
-                else if (y is Coroutine || y is WaitForEndOfFrame) co.waitingOn = y;
                 else co.waitingOn = Time.frameCount + 1;
                 return;
             }
@@ -292,12 +280,8 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get { return Engine.step * timeScale; } }
+        public static float deltaTime { get { return Engine.step; } }
         public static float fixedDeltaTime { get; set; } = Engine.step;
-        public static float unscaledDeltaTime { get { return Engine.step; } }
-        public static float unscaledTime { get { return time; } }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
 }

@@ -35,11 +35,6 @@ namespace UnityEngine
         public static bool GetButton(string buttonName) { return held.Contains("button:" + buttonName); }
         public static bool GetButtonDown(string buttonName) { return down.Contains("button:" + buttonName); }
         public static bool GetButtonUp(string buttonName) { return up.Contains("button:" + buttonName); }
-        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { return Mathf.Sign(GetAxis(axisName)) * Mathf.Ceil(Mathf.Abs(GetAxis(axisName))); }
-        public static bool anyKey { get { return held.Count > 0; } }
     }
 }

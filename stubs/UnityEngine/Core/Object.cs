@@ -31,16 +31,9 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0f) { if (!IsNull(obj)) Engine.MarkDestroy(obj, t); }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.dontDestroy = true;
-        }
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
-        public static Object FindObjectOfType(Type type) { return Engine.SceneObjects(type, false).FirstOrDefault(); }
-        public static T[] FindObjectsOfType<T>() where T : Object { return Engine.SceneObjects(typeof(T), false).Cast<T>().ToArray(); }
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object { return Engine.SceneObjects(typeof(T), includeInactive).Cast<T>().ToArray(); }
+        public static T[] FindObjectsOfType<T>() where T : Object { return Engine.SceneObjects(typeof(T)).Cast<T>().ToArray(); }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, null, null); }
@@ -151,8 +144,6 @@ namespace UnityEngine
             return v;
         }
     }
-
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
     public class ScriptableObject : Object
     {

@@ -12,13 +12,10 @@ namespace UnityEngine
     {
         public static readonly List<string> errors = new List<string>();
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
         public static void LogError(object message) { errors.Add(message?.ToString()); Console.WriteLine("Error: " + message); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { LogError(exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace); }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
     }
 
     public static class Gizmos
@@ -66,7 +63,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
     }
 
@@ -75,7 +71,6 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
         public static void Register(string path, Object asset) { assets[path] = asset; }
         public static T Load<T>(string path) where T : Object { return assets.TryGetValue(path, out Object o) ? o as T : null; }
-        public static Object Load(string path) { return Load<Object>(path); }
     }
 }
 
@@ -85,11 +80,7 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex { get; internal set; }
         public string name { get; internal set; }
-        public bool isLoaded { get { return buildIndex >= 0; } }
-        public bool IsValid() { return name != null; }
     }
-
-    public enum LoadSceneMode { Single, Additive }
 
     public static class SceneManager
     {
@@ -97,13 +88,10 @@ namespace UnityEngine.SceneManagement
         static (int index, string name, Action build)? pending;
         static Scene active = new Scene { buildIndex = -1 };
 
-        public static int sceneCountInBuildSettings { get { return scenes.Count; } }
         public static void Register(int index, string name, Action build) { scenes.RemoveAll(s => s.index == index); scenes.Add((index, name, build)); }
         public static Scene GetActiveScene() { return active; }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Queue(scenes.FirstOrDefault(s => s.index == sceneBuildIndex), "index " + sceneBuildIndex); }
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { Queue(scenes.FirstOrDefault(s => s.name == sceneName), sceneName); }
+        public static void LoadScene(int sceneBuildIndex) { Queue(scenes.FirstOrDefault(s => s.index == sceneBuildIndex), "index " + sceneBuildIndex); }
+        public static void LoadScene(string sceneName) { Queue(scenes.FirstOrDefault(s => s.name == sceneName), sceneName); }
         static void Queue((int index, string name, Action build) scene, string what)
         {
             if (scene.build == null) Debug.LogError("Scene '" + what + "' couldn't be loaded because it has not been added to the build settings");
@@ -117,8 +105,7 @@ namespace UnityEngine.SceneManagement
             if (pending == null) return;
             var scene = pending.Value;
             pending = null;
-            foreach (GameObject g in Engine.Roots())
-                if (!g.dontDestroy) Object.DestroyImmediate(g);
+            foreach (GameObject g in Engine.Roots()) Object.DestroyImmediate(g);
             active = new Scene { buildIndex = scene.index, name = scene.name };
             scene.build();
         }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public Keyframe[] keys = new Keyframe[0];
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; Sort(); }
-        public void AddKey(float time, float value) { Array.Resize(ref keys, keys.Length + 1); keys[^1] = new Keyframe(time, value); Sort(); }
         void Sort() => Array.Sort(keys, (a, b) => a.time.CompareTo(b.time));
 
         public float Evaluate(float t)

@@ -43,7 +43,6 @@ namespace UnityEngine
             states.Add(new AnimationState { name = newName, clip = clip, wrapMode = clip.wrapMode });
         }
 
-        public AnimationClip GetClip(string name) => Find(name)?.clip;
         public bool isPlaying => states.Exists(s => s.enabled);
         public bool IsPlaying(string name) => Find(name)?.enabled == true;
         public bool Play() => clip != null && Play(clip.name);
@@ -64,8 +63,6 @@ namespace UnityEngine
 
         public void Stop() { foreach (var s in states) { s.enabled = false; s.time = 0f; } }
         public void Stop(string name) { var s = Find(name); if (s != null) { s.enabled = false; s.time = 0f; } }
-        public void Rewind() { foreach (var s in states) s.time = 0f; }
-        public void Rewind(string name) { var s = Find(name); if (s != null) s.time = 0f; }
 
         protected internal override void OnEngineUpdate()
         {

@@ -16,8 +16,6 @@ namespace UnityEngine
     {
         internal string name;
         public float normalizedTime, length, speed;
-        public int shortNameHash => Animator.StringToHash(name ?? "");
-        public int fullPathHash => Animator.StringToHash("Base Layer." + name);
         public bool IsName(string n) => n == name || n == "Base Layer." + name;
     }
 
@@ -32,13 +30,6 @@ namespace UnityEngine
         [NonSerialized] string state = "";
         [NonSerialized] float stateTime;
 
-        public static int StringToHash(string s)
-        {
-            uint h = 2166136261;
-            foreach (char c in s) h = unchecked((h ^ c) * 16777619);
-            return unchecked((int)h);
-        }
-
         float Get(string n) => values.TryGetValue(n, out float v) ? v : 0f;
         public float GetFloat(string name) => Get(name);
         public bool GetBool(string name) => Get(name) != 0f;
@@ -49,8 +40,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => values[name] = value ? 1f : 0f;
         public void SetInteger(string name, int value) => values[name] = value;
         public void SetTrigger(string name) => SetBool(name, true);
-        public void ResetTrigger(string name) => SetBool(name, false);
-        public T GetBehaviour<T>() where T : StateMachineBehaviour => (T)behaviours.Find(b => b is T);
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {

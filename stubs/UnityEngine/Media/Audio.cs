@@ -17,30 +17,21 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public AudioMixerGroup outputAudioMixerGroup;
         public float volume = 1f, pitch = 1f, spatialBlend;
         public bool loop, mute, playOnAwake = true;
         [NonSerialized] public AudioClip lastOneShot;
         [NonSerialized] public float lastOneShotVolume;
         [NonSerialized] public int oneShotCount;
         [NonSerialized] bool playing;
-        [NonSerialized] float start, pausedAt = -1f, oneShotEnd = float.NegativeInfinity;
+        [NonSerialized] float start, oneShotEnd = float.NegativeInfinity;
 
         float Rate => Math.Abs(pitch);
         float Elapsed => (Time.time - start) * Rate;
 
         public bool isPlaying => (playing && clip != null && (loop || Elapsed < clip.length)) || Time.time < oneShotEnd;
 
-        public float time
-        {
-            get => pausedAt >= 0f ? pausedAt : playing && clip != null && clip.length > 0f ? Elapsed % clip.length : 0f;
-            set { if (pausedAt >= 0f) pausedAt = value; else start = Time.time - value / Rate; }
-        }
-
-        public void Play() { playing = true; pausedAt = -1f; start = Time.time; }
-        public void Stop() { playing = false; pausedAt = -1f; oneShotEnd = float.NegativeInfinity; }
-        public void Pause() { if (playing) { pausedAt = time; playing = false; } }
-        public void UnPause() { if (pausedAt >= 0f) { start = Time.time - pausedAt / Rate; pausedAt = -1f; playing = true; } }
+        public void Play() { playing = true; start = Time.time; }
+        public void Stop() { playing = false; oneShotEnd = float.NegativeInfinity; }
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
@@ -60,13 +51,10 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         public Dictionary<string, float> values = new Dictionary<string, float>();
-        public List<AudioMixerSnapshot> snapshots = new List<AudioMixerSnapshot>();
         public AudioMixerSnapshot currentSnapshot;
 
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
         public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => values.Remove(name);
-        public AudioMixerSnapshot FindSnapshot(string name) => snapshots.Find(s => s.name == name);
     }
 
     public class AudioMixerSnapshot : Object
@@ -79,7 +67,6 @@ namespace UnityEngine.Audio
         {
             audioMixer = mixer;
             this.name = name;
-            mixer?.snapshots.Add(this);
         }
 
         public void TransitionTo(float timeToReach)
@@ -87,10 +74,5 @@ namespace UnityEngine.Audio
             lastTransitionTime = timeToReach;
             if (audioMixer != null) audioMixer.currentSnapshot = this;
         }
-    }
-
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer;
     }
 }

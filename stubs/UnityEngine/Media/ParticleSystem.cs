@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public bool playOnAwake = true;
         public float lifetime = 5f;
-        [NonSerialized] public int emitted;
         [NonSerialized] bool emitting;
         [NonSerialized] float aliveUntil = float.NegativeInfinity;
 
@@ -28,7 +27,6 @@ namespace UnityEngine
             p.emitting = false;
         });
         public void Clear(bool withChildren = true) => Each(withChildren, p => p.aliveUntil = float.NegativeInfinity);
-        public void Emit(int count) { emitted += count; aliveUntil = Math.Max(aliveUntil, Time.time + lifetime); }
 
         protected internal override void OnEngineAwake() { if (playOnAwake) Play(false); }
     }

@@ -21,7 +21,6 @@ namespace UnityEngine.Playables
 
         public void Play() { state = PlayState.Playing; }
         public void Pause() { state = PlayState.Paused; }
-        public void Resume() { state = PlayState.Playing; }
         public void Stop() { state = PlayState.Paused; time = 0.0; }
 
         protected internal override void OnEngineAwake() { if (playOnAwake) Play(); }

@@ -24,7 +24,6 @@ namespace UnityEngine
         }
 
         public void LoadRawTextureData(byte[] bytes) { data = (byte[])bytes.Clone(); }
-        public byte[] GetRawTextureData() => data;
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 

@@ -98,7 +98,6 @@ namespace UnityEngine
 
     public class MeshCollider : Collider
     {
-        public bool convex;
         public Mesh sharedMesh;
     }
 

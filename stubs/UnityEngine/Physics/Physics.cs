@@ -30,7 +30,7 @@ namespace UnityEngine
     public class Collision
     {
         public Collider collider;
-        public Vector3 relativeVelocity, impulse;
+        public Vector3 relativeVelocity;
         public ContactPoint[] contacts;
         public Collision(Collider other, Vector3 relativeVelocity, params ContactPoint[] contacts)
         {
@@ -43,8 +43,6 @@ namespace UnityEngine
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
         public Rigidbody rigidbody => collider.attachedRigidbody;
-        public int contactCount => contacts.Length;
-        public ContactPoint GetContact(int index) => contacts[index];
     }
 
     public static class Physics
@@ -69,7 +67,6 @@ namespace UnityEngine
             if (a == null || b == null) return;
             if (ignore) ignored.Add(Pair(a, b)); else ignored.Remove(Pair(a, b));
         }
-        public static bool GetIgnoreCollision(Collider a, Collider b) => a != null && b != null && ignored.Contains(Pair(a, b));
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Cast(origin, direction, 0, out hitInfo, maxDistance, layerMask, q);

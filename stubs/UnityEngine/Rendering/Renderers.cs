@@ -47,11 +47,6 @@ namespace UnityEngine
             get => sharedMaterials.Length > 0 ? materials[0] : null;
             set => materials = new[] { value };
         }
-        public Material sharedMaterial
-        {
-            get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
-            set => sharedMaterials = new[] { value };
-        }
     }
 
     public class MeshRenderer : Renderer { }

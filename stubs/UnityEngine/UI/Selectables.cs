@@ -25,7 +25,6 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged = new ToggleEvent();
         bool on;
         public bool isOn { get => on; set { if (on == value) return; on = value; onValueChanged.Invoke(value); } }
-        public void SetIsOnWithoutNotify(bool value) => on = value;
     }
 
     public class Slider : Selectable
@@ -43,8 +42,6 @@ namespace UnityEngine.UI
         }
 
         public float value { get => Fix(v); set { float n = Fix(value); if (n == v) return; v = n; onValueChanged.Invoke(n); } }
-        public float normalizedValue => maxValue == minValue ? 0f : (value - minValue) / (maxValue - minValue);
-        public void SetValueWithoutNotify(float input) => v = Fix(input);
     }
 
     public class Dropdown : Selectable
@@ -77,9 +74,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void AddOptions(List<string> list) { foreach (var s in list) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> list) { options.AddRange(list); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); v = 0; RefreshShownValue(); }
         public void RefreshShownValue() { if (captionText != null) captionText.text = v < options.Count ? options[v].text : ""; }
     }
 }
