@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Physics queries and contact data (Unity physics): rays and sphere casts against the scene's colliders.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -49,24 +48,9 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2), AllLayers = -1;
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
-        public static bool queriesHitTriggers = true;
-        static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
 
-        static Physics()
-        {
-            Engine.onReset += () => { gravity = new Vector3(0, -9.81f, 0); queriesHitTriggers = true; ignored.Clear(); };
-        }
-
-        static (int, int) Pair(Collider a, Collider b)
-        {
-            int x = a.GetInstanceID(), y = b.GetInstanceID();
-            return x < y ? (x, y) : (y, x);
-        }
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
-        {
-            if (a == null || b == null) return;
-            if (ignore) ignored.Add(Pair(a, b)); else ignored.Remove(Pair(a, b));
-        }
+        // Contacts are sent by the host (SendMessage), so there is no collision pass to leave these two out of.
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Cast(origin, direction, 0, out hitInfo, maxDistance, layerMask, q);
@@ -85,7 +69,7 @@ namespace UnityEngine
             hit = default;
             Vector3 dir = direction.normalized;
             if (dir == Vector3.zero) return false;
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            bool triggers = q != QueryTriggerInteraction.Ignore;
             float best = maxDistance;
             bool found = false;
             foreach (Collider c in Object.FindObjectsOfType<Collider>())
