@@ -34,14 +34,13 @@ namespace RootMotion.FinalIK
     public class HitReaction : MonoBehaviour
     {
         [NonSerialized] public Collider lastCollider;
-        [NonSerialized] public Vector3 lastForce, lastPoint;
+        [NonSerialized] public Vector3 lastForce;
         [NonSerialized] public int hitCount;
 
         public void Hit(Collider collider, Vector3 force, Vector3 point)
         {
             lastCollider = collider;
             lastForce = force;
-            lastPoint = point;
             hitCount++;
         }
     }

@@ -7,18 +7,18 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public int samples, channels = 1, frequency = 44100;
+        public int samples, frequency = 44100;
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f, spatialBlend;
-        public bool loop, mute, playOnAwake = true;
+        public float volume = 1f, pitch = 1f;
+        public bool loop, playOnAwake = true;
         [NonSerialized] public AudioClip lastOneShot;
         [NonSerialized] public float lastOneShotVolume;
         [NonSerialized] public int oneShotCount;
@@ -60,9 +60,7 @@ namespace UnityEngine.Audio
     public class AudioMixerSnapshot : Object
     {
         public AudioMixer audioMixer;
-        public float lastTransitionTime;
 
-        public AudioMixerSnapshot() { }
         public AudioMixerSnapshot(AudioMixer mixer, string name)
         {
             audioMixer = mixer;
@@ -71,7 +69,6 @@ namespace UnityEngine.Audio
 
         public void TransitionTo(float timeToReach)
         {
-            lastTransitionTime = timeToReach;
             if (audioMixer != null) audioMixer.currentSnapshot = this;
         }
     }
