@@ -68,7 +68,8 @@ public class CreatureTests : GameTest
     // A creature without a NavMesh: Animal, AnimalMove and the bite trigger (AnimalEat).
     static AnimalMove NewAnimal(Vector3 at, bool attacks)
     {
-        var go = Go("AnimalBear", at, typeof(PhotonView));
+        var go = Engine.Prefab("AnimalBear");
+        go.AddComponent<PhotonView>();
         go.AddComponent<Rigidbody>().isKinematic = true;
         var a = go.AddComponent<Animal>();
         var m = go.AddComponent<AnimalMove>();
@@ -88,7 +89,7 @@ public class CreatureTests : GameTest
         m.targetRadius.transform.localPosition = At(0, 10);
         m.triggerEat = Child(go, "Eat");
         m.triggerEat.AddComponent<AnimalEat>().photonView = go.GetComponent<PhotonView>();
-        return m;
+        return Spawn(go, at).GetComponent<AnimalMove>();
     }
 
     static Gun NewGun(Vector3 at, Vector3 forward)

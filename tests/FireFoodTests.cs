@@ -317,12 +317,11 @@ public class FireFoodTests : GameTest
 
         TreeFalling Tree(float x)
         {
-            var tree = new GameObject("Tree", typeof(PhotonView)).AddComponent<TreeFalling>();
-            tree.photonView = tree.GetComponent<PhotonView>();
+            var tree = Engine.Prefab("Tree").AddComponent<TreeFalling>();
+            tree.photonView = tree.gameObject.AddComponent<PhotonView>();
             tree.nameCreateObject = "Log";
             tree.spawns = new[] { new GameObject("L1"), new GameObject("L2") };
-            tree.transform.position = new Vector3(x, 0f, 0f);
-            return tree;
+            return Spawn(tree.gameObject, new Vector3(x, 0f, 0f)).GetComponent<TreeFalling>();
         }
         var standing = Tree(0f);
         var hit = Tree(5f);

@@ -45,6 +45,13 @@ public abstract class GameTest
         return Find<LevelManager>();
     }
 
+    // A prefab spawned over the network, as the game spawns what it later removes with PhotonNetwork.Destroy.
+    protected static GameObject Spawn(GameObject prefab, Vector3 at)
+    {
+        Resources.Register(prefab.name, prefab);
+        return Photon.Pun.PhotonNetwork.Instantiate(prefab.name, at, Quaternion.identity);
+    }
+
     // The local player spawned in a level.
     protected static PlayerController Player()
     {

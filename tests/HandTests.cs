@@ -88,6 +88,13 @@ public class HandTests : GameTest
         Assert.Null(stone.GetComponent<AttachedObject>());
         Assert.Equal(5, part.layer);
         Assert.Equal(0, stone.layer);
+        // An item whose ownership can't change hands is let go at once.
+        var locked = Item("Locked");
+        locked.GetComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Fixed;
+        Touch(p, stone, 0, "OnTriggerExit");
+        Touch(p, locked);
+        Press(true);
+        Assert.Null(locked.GetComponent<FixedJoint>() ?? (Component)locked.GetComponent<AttachedObject>());
         Assert.Empty(Debug.errors);
     }
 

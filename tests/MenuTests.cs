@@ -207,6 +207,7 @@ public class MenuTests : GameTest
 
         m.OnLeaveRoom();
         Engine.Run(0.5f);
+        Assert.Equal(7, Panel(m));
         PhotonNetwork.Server.RemoveRoom("Locked");
         PhotonNetwork.Server.RemoveRoom("Playing");
         PhotonNetwork.JoinRandomRoom();
@@ -287,6 +288,7 @@ public class MenuTests : GameTest
         Engine.Run(0.5f);
         Assert.False(PhotonNetwork.InRoom);
         Assert.Empty(m.lobbyBrowserContent.GetComponentsInChildren<LobbyPlayer>());
+        Assert.Equal((5, false), (Panel(m), m.leave));
     }
 
     [Fact]

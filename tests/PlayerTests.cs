@@ -80,6 +80,14 @@ public class PlayerTests : GameTest
         Engine.Run(0.2f);
         Assert.True(pc.transform.position.y > 0.3f);
         Input.SetButton("Jump", false);
+        float top = 0f;
+        for (int i = 0; i < 40; i++)
+        {
+            Input.SetButton("Jump", i == 10);
+            Engine.Step();
+            top = Mathf.Max(top, pc.transform.position.y);
+        }
+        Assert.InRange(top, 0.3f, 0.65f);
         Input.SetAxis("Vertical", 0f);
         Engine.Run(1f);
         Assert.True(pc.transform.position.y < 0.05f);

@@ -54,10 +54,11 @@ public class SoundVisualTests : GameTest, IOnEventCallback
         music.audioSource = Source(music, 0.5f);
         music.clips = new[] { music.audioSource.clip };
         music.timeNext = 0.5f;
-        var crack = Obj<RandomSound>("Crack", typeof(PhotonView));
+        var crack = Engine.Prefab("Crack").AddComponent<RandomSound>();
         crack.audioSource = Source(crack, 0.5f);
         crack.clips = new[] { crack.audioSource.clip };
-        crack.photonView = crack.GetComponent<PhotonView>();
+        crack.photonView = crack.gameObject.AddComponent<PhotonView>();
+        crack = Spawn(crack.gameObject, Vector3.zero).GetComponent<RandomSound>();
         var crate = Obj<SoundCollision>("Crate", typeof(PhotonView), typeof(AudioSource));
         crate.clips = new[] { Scenes.Clip("Bang") };
         var wheel = Obj<SoundVelocity>("Wheel", typeof(PhotonView), typeof(Rigidbody));

@@ -55,14 +55,7 @@ public class HandPhysicsController : MonoBehaviour
         var ao = attachedObject;
         attachedObject = null;
         attached = false;
-        if (ao == null) return;
-        if (ao.childs != null) ao.Detach();
-        else
-        {
-            // Not started yet (grabbed this frame): no layers to restore.
-            if (ao.Joint != null) Destroy(ao.Joint);
-            Destroy(ao);
-        }
+        if (ao != null) ao.Detach();
     }
 
     void FixedUpdate()

@@ -200,7 +200,6 @@ namespace Photon.Pun
                 connected = true;
                 state = ClientState.ConnectedToNameServer;
                 var handler = new RegionHandler(Server.Regions);
-                Send<IConnectionCallbacks>(t => t.OnConnected());
                 Send<IConnectionCallbacks>(t => t.OnRegionListReceived(handler));
                 // No target picked a region: PUN pings them all and connects to the best one.
                 if (state == ClientState.ConnectedToNameServer)
@@ -221,7 +220,7 @@ namespace Photon.Pun
                 connected = true;
                 CloudRegion = region;
                 state = ClientState.ConnectedToMasterServer;
-                if (first) Send<IConnectionCallbacks>(t => t.OnConnected());
+                Send<IConnectionCallbacks>(t => t.OnConnected());
                 Send<IConnectionCallbacks>(t => t.OnConnectedToMaster());
             });
             return true;
@@ -364,6 +363,7 @@ namespace Photon.Pun
                 Answer(ClientState.ConnectingToMasterServer, () =>
                 {
                     state = ClientState.ConnectedToMasterServer;
+                    Send<IConnectionCallbacks>(t => t.OnConnected());
                     Send<IConnectionCallbacks>(t => t.OnConnectedToMaster());
                 });
             });
@@ -443,9 +443,15 @@ namespace Photon.Pun
         {
             PhotonView view = targetGo == null ? null : targetGo.GetComponent<PhotonView>();
             if (view == null) { Debug.LogError("Failed to 'network-remove' GameObject because has no PhotonView components: " + targetGo); return; }
-            if (!view.IsMine && !IsMasterClient)
+            // Not the client's own: only the master may remove it, and only once its owner has left (IsMine then).
+            if (!view.IsMine)
             {
                 Debug.LogError("Failed to 'network-remove' GameObject. Client is neither owner nor MasterClient taking over for owner who left: " + view);
+                return;
+            }
+            if (view.InstantiationId == 0)
+            {
+                Debug.LogError("Failed to 'network-remove' GameObject: " + view + " was not made by PhotonNetwork.Instantiate.");
                 return;
             }
             UnityEngine.Object.Destroy(targetGo);

@@ -68,6 +68,7 @@ namespace UnityEngine
         {
             if (type == typeof(Transform)) return transform;
             Component c = (Component)Activator.CreateInstance(type);
+            if (c is MonoBehaviour script) EmptyArrays(script);
             Attach(c);
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })

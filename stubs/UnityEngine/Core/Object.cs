@@ -105,6 +105,15 @@ namespace UnityEngine
                     if (!f.IsNotSerialized && !f.IsInitOnly) f.SetValue(to, CloneValue(f.GetValue(from), map));
         }
 
+        // Unity's serializer gives a new script's serialized arrays (public or [SerializeField]) empty arrays, not null.
+        internal static void EmptyArrays(MonoBehaviour script)
+        {
+            for (Type t = script.GetType(); !engineBases.Contains(t); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (f.FieldType.IsArray && !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(script) == null)
+                        f.SetValue(script, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+        }
+
         static object CloneValue(object v, Dictionary<Object, Object> map)
         {
             if (v == null || v is string || v is Delegate) return v;

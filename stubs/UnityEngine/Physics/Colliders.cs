@@ -127,19 +127,19 @@ namespace UnityEngine
 
         internal override void LocalBox(out Vector3 c, out Vector3 s) { c = center; s = CapsuleCollider.CapsuleSize(radius, height, 1); }
 
-        // Moves the transform; a downward move stops on the first solid collider below the controller's foot.
+        // Moves the transform; a downward move stops on the first solid collider below the controller's foot, and only that grounds it.
         public void Move(Vector3 motion)
         {
             if (!enabled) return;
             Transform t = transform;
             Vector3 start = t.position;
-            isGrounded = motion.y <= 0;
+            isGrounded = false;
             if (motion.y < 0)
             {
                 float foot = bounds.min.y, skin = 0.01f;
                 Vector3 o = new Vector3(start.x, foot + skin, start.z);
-                if (Physics.Cast(o, Vector3.down, 0, out RaycastHit hit, skin - motion.y, Physics.AllLayers, QueryTriggerInteraction.Ignore, c => c.transform.IsChildOf(t)))
-                    motion.y = Mathf.Min(0, skin - hit.distance);
+                isGrounded = Physics.Cast(o, Vector3.down, 0, out RaycastHit hit, skin - motion.y, Physics.AllLayers, QueryTriggerInteraction.Ignore, c => c.transform.IsChildOf(t));
+                if (isGrounded) motion.y = Mathf.Min(0, skin - hit.distance);
             }
             t.position = start + motion;
             if (Time.deltaTime > 0) velocity = motion / Time.deltaTime;

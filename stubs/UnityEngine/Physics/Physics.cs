@@ -39,8 +39,9 @@ namespace UnityEngine
             this.contacts = contacts != null && contacts.Length > 0 ? contacts
                 : new[] { new ContactPoint(other.transform.position, -relativeVelocity.normalized, null, other) };
         }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
+        // The body's object when the collider has a Rigidbody, else the collider's own.
+        public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
+        public Transform transform => gameObject.transform;
         public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
