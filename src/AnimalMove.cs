@@ -307,11 +307,10 @@ public class AnimalMove : MonoBehaviour
                 
                                 if (hasController)
                                 {
-                                        // SimpleMove applies gravity on its own and ignores y.
-                                        // This value is also scaled by deltaTime on top of the
-                                        // speed SimpleMove already treats as per second.
+                                        // SimpleMove takes a speed per second, applies gravity on
+                                        // its own and ignores y.
                                         moveDirection.y = -gravity;
-                                        characterController.SimpleMove(moveDirection * Time.deltaTime);
+                                        characterController.SimpleMove(moveDirection);
                                 }
                         }
                         else if (syncPos == true)

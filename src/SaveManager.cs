@@ -105,6 +105,9 @@ public class SaveManager : MonoBehaviour
                 {
                     transform.position = ES3.Load<Vector3>(transform.name + "Position", fileSave);
                     transform.rotation = ES3.Load<Quaternion>(transform.name + "Rotation", fileSave);
+                }
+                if (ES3.KeyExists(transform.name + "Enable", fileSave))
+                {
                     bool enable = ES3.Load<bool>(transform.name + "Enable", fileSave);
                     transform.gameObject.SetActive(enable);
                 }

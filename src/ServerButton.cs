@@ -26,6 +26,7 @@ public class ServerButton : MonoBehaviour
             if (passwordText.text == "YES") 
             {
                 launchManager.ServerJoinPassword(roomName, currentPassword);
+                launchManager.createCurrentMap = mapText.text;
             } else
             {
                 if(PhotonNetwork.InLobby)

@@ -270,6 +270,20 @@ public class CreatureTests : GameTest
     }
 
     [Fact]
+    public void AnAnimalWithACharacterControllerWandersAtItsSetSpeed()
+    {
+        Level();
+        var m = NewAnimal(At(20, 20), false);
+        m.speedWalk = 2f;
+        m.gameObject.AddComponent<CharacterController>().center = Vector3.up;
+        Engine.Step();
+        Vector3 start = m.transform.position;
+        Engine.Run(0.5f);
+        Assert.True(m.move);
+        Assert.Equal(1f, Vector3.Distance(start, m.transform.position), 1);
+    }
+
+    [Fact]
     public void AlarmNearSpawnAnimalSendsAnAnimalThereThenAway()
     {
         Level();

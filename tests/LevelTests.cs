@@ -246,6 +246,26 @@ public class LevelTests : GameTest
     }
 
     [Fact]
+    public void AnObjectRemovedWithSaveBeforeASaveStaysRemovedAfterContinue()
+    {
+        Action<LevelManager> crate = l =>
+        {
+            var d = Child(null, "Crate", typeof(PhotonView)).AddComponent<Destroy>();
+            d.save = true;
+            d.saveManager = l.saveManager;
+            l.saveManager.transforms = new[] { d.transform };
+        };
+        Forest(crate);
+        var save = Level().saveManager;
+        save.transforms[0].GetComponent<PhotonView>().RPC("DestroyObject", RpcTarget.All);
+        Engine.Step();
+        save.photonView.RPC("Save", RpcTarget.All, 1);
+        Register(); // the game restarted
+        Forest(crate);
+        Assert.False(Level(true).saveManager.transforms[0].gameObject.activeSelf);
+    }
+
+    [Fact]
     public void TheHudShowsTheLocalPlayersEnergyAndHealthAsTheyChange()
     {
         var player = Player();

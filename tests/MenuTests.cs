@@ -275,6 +275,24 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void A6_APasswordJoinerWhoBecomesMasterStartsThatRoomsMap()
+    {
+        var m = Menu();
+        var host = new Player("Host");
+        Room("Locked", 1, true, "pw", host);
+        Engine.Run(0.04f);
+        Server(m, "Locked").joinRoomButton.Press();
+        m.joinPasswordText.text = "pw";
+        m.ServerJoinPasswordConnect();
+        Engine.Run(0.5f);
+        PhotonNetwork.Server.PlayerLeaves(host);
+        Engine.Step();
+        m.StartGame();
+        Engine.Run(1f);
+        Assert.Equal("Sewer", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
     public void A7_LeavingTheRoomClearsThePlayerList()
     {
         var m = Menu();
