@@ -21,8 +21,18 @@ using UnityEngine.UI;
 public static class Scenes
 {
     public static readonly string[] maps = { "Forest", "Sewer", "Development", "Island" };
-    public static readonly string[] boneNames = { "Hips", "Spine", "Chest", "Neck", "Head", "UpperArm.L", "LowerArm.L", "Hand.L",
-        "UpperArm.R", "LowerArm.R", "Hand.R", "UpperLeg.L", "LowerLeg.L", "UpperLeg.R", "LowerLeg.R", "Foot.L" };
+    // A standing man's bones: joint (x, height), the bone's length up (+) or down (-) from it, and its collider's radius.
+    // bones[8] and bones[15] are the thighs, which PlayerController's crash check expects within 0.2 m of each other.
+    static readonly (string name, float x, float y, float length, float radius)[] bodyBones =
+    {
+        ("Hips", 0f, 0.9f, 0.2f, 0.14f), ("Spine", 0f, 1.1f, 0.15f, 0.13f), ("Chest", 0f, 1.25f, 0.25f, 0.15f),
+        ("Neck", 0f, 1.5f, 0.1f, 0.05f), ("Head", 0f, 1.6f, 0.2f, 0.1f),
+        ("UpperArm.L", -0.2f, 1.45f, -0.28f, 0.05f), ("LowerArm.L", -0.2f, 1.17f, -0.26f, 0.04f), ("Hand.L", -0.2f, 0.91f, -0.16f, 0.04f),
+        ("UpperLeg.R", 0.09f, 0.9f, -0.42f, 0.07f),
+        ("UpperArm.R", 0.2f, 1.45f, -0.28f, 0.05f), ("LowerArm.R", 0.2f, 1.17f, -0.26f, 0.04f), ("Hand.R", 0.2f, 0.91f, -0.16f, 0.04f),
+        ("LowerLeg.R", 0.09f, 0.48f, -0.4f, 0.05f), ("Foot.R", 0.09f, 0.08f, -0.08f, 0.04f),
+        ("LowerLeg.L", -0.09f, 0.48f, -0.4f, 0.05f), ("UpperLeg.L", -0.09f, 0.9f, -0.42f, 0.07f), ("Foot.L", -0.09f, 0.08f, -0.08f, 0.04f)
+    };
     public static AudioMixer mixer;
 
     // Registers every scene and prefab, as a build's settings and Resources folder would hold them.
@@ -251,8 +261,14 @@ public static class Scenes
         lm.messagePrefab = message;
         lm.restartButton = Child(hud, "RestartButton");
         lm.restartButton.SetActive(false);
-        lm.inBlack = Add<PlayableDirector>(hud, "InBlack");
+        // Set up before it wakes, as a scene file holds it: a one-second fade to black that holds until the level reloads.
+        var fade = Child(hud, "InBlack");
+        fade.SetActive(false);
+        lm.inBlack = fade.AddComponent<PlayableDirector>();
         lm.inBlack.playOnAwake = false;
+        lm.inBlack.playableAsset = new PlayableAsset { duration = 1.0 };
+        lm.inBlack.extrapolationMode = DirectorWrapMode.Hold;
+        fade.SetActive(true);
         lm.buttonEatAnimator = Add<Animator>(hud, "ButtonEat");
         lm.bManagerModal = Add<BlurManager>(hud, "Blur");
         lm.menu = Child(hud, "Menu");
@@ -262,28 +278,29 @@ public static class Scenes
         lm.air = new AudioMixerSnapshot(mixer, "Air");
         lm.pause = new AudioMixerSnapshot(mixer, "Pause");
 
-        var cam = new GameObject("SceneCamera");
-        cam.tag = "MainCamera";
-        cam.AddComponent<Camera>();
+        // Untagged: once the player is in, Camera.main is the player's own camera.
+        new GameObject("SceneCamera").AddComponent<Camera>();
     }
 
-    static GameObject Bone(GameObject parent, string name, List<Rigidbody> bones, List<Collider> colliders, List<PhotonView> views)
+    // A bone at its joint with a kinematic body and a capsule along it, hittable on layer 9 while the player lives.
+    static void Bone(GameObject skeleton, (string name, float x, float y, float length, float radius) b, List<Rigidbody> bones, List<Collider> colliders, List<PhotonView> views)
     {
-        var bone = Child(parent, name);
+        var bone = Child(skeleton, b.name);
         bone.layer = 9;
+        bone.transform.localPosition = new Vector3(b.x, b.y, 0f);
         var rb = bone.AddComponent<Rigidbody>();
         rb.isKinematic = true;
         var col = bone.AddComponent<CapsuleCollider>();
-        col.radius = 0.05f;
-        col.enabled = false;
+        col.radius = b.radius;
+        col.height = Mathf.Abs(b.length);
+        col.center = new Vector3(0f, b.length / 2f, 0f);
         bones.Add(rb);
         colliders.Add(col);
         views.Add(bone.AddComponent<PhotonView>());
-        bone.transform.localPosition = new Vector3(0f, 0.1f, 0f);
-        return bone;
     }
 
-    // One hand: forearm with the controller, input and joint; wrist; two fingers whose parts carry a trigger.
+    // One hand: forearm with the controller, input and joint; a hand-sized wrist whose kinematic body holds a grabbed item's joint;
+    // two fingers whose parts carry a trigger.
     static HandPhysicsController Hand(GameObject hands, string side, PlayerController pc, List<GameObject> fingerTriggers, List<Rigidbody> handBodies)
     {
         var forearm = Child(hands, "Forearm" + side);
@@ -294,14 +311,19 @@ public static class Scenes
         forearm.AddComponent<BoxCollider>().size = new Vector3(0.08f, 0.08f, 0.3f);
         var forearmPart = forearm.AddComponent<HandPart>();
         var joint = forearm.AddComponent<ConfigurableJoint>();
-        var wrist = Child(forearm, "Wrist" + side, typeof(BoxCollider), typeof(HandPart));
+        var wrist = Child(forearm, "Wrist" + side, typeof(BoxCollider), typeof(HandPart), typeof(Rigidbody));
         wrist.transform.localPosition = new Vector3(0f, 0f, 0.2f);
+        wrist.GetComponent<BoxCollider>().size = new Vector3(0.09f, 0.03f, 0.1f);
+        wrist.GetComponent<Rigidbody>().isKinematic = true;
         var fingers = new Finger[2];
         for (int i = 0; i < 2; i++)
         {
             var part = Child(wrist, "Finger" + side + i);
             part.transform.localPosition = new Vector3(i * 0.03f, 0f, 0.08f);
-            part.AddComponent<CapsuleCollider>().radius = 0.01f;
+            var capsule = part.AddComponent<CapsuleCollider>();
+            capsule.radius = 0.01f;
+            capsule.height = 0.05f;
+            capsule.direction = 2;
             var trigger = Child(part, "Trigger" + side + i);
             var sphere = trigger.AddComponent<SphereCollider>();
             sphere.radius = 0.02f;
@@ -336,7 +358,9 @@ public static class Scenes
         var pc = player.AddComponent<PlayerController>();
         pc.photonView = view;
         pc.characterController = player.AddComponent<CharacterController>();
-        pc.characterController.center = new Vector3(0f, 1f, 0f);
+        pc.characterController.center = new Vector3(0f, 0.9f, 0f);
+        pc.characterController.height = 1.8f;
+        pc.characterController.radius = 0.2f;
         pc.animator = player.AddComponent<Animator>();
         pc.otherAnimatorController = new RuntimeAnimatorController { name = "Other" };
         pc.hitReaction = player.AddComponent<HitReaction>();
@@ -368,12 +392,12 @@ public static class Scenes
         var colliders = new List<Collider>();
         var views = new List<PhotonView>();
         GameObject skeleton = Child(player, "Skeleton");
-        foreach (string name in boneNames) Bone(bones.Count == 0 ? skeleton : bones[0].gameObject, name, bones, colliders, views);
+        foreach (var b in bodyBones) Bone(skeleton, b, bones, colliders, views);
         pc.bones = bones.ToArray();
         pc.colliders = colliders.ToArray();
         pc.photonViewBones = views.ToArray();
-        pc.hideObjects = new[] { bones[0].transform.parent.gameObject };
         pc.head = bones[4].gameObject;
+        pc.hideObjects = new[] { Child(pc.head, "Hair", typeof(MeshRenderer)) };
         pc.body = Child(player, "Body");
         pc.skinnedMesh = pc.body.AddComponent<SkinnedMeshRenderer>();
         pc.skinnedMesh.bones = Array.ConvertAll(pc.bones, b => b.transform);
@@ -384,7 +408,7 @@ public static class Scenes
 
         var cam = Child(player, "Camera", typeof(Camera));
         cam.tag = "MainCamera";
-        cam.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+        cam.transform.localPosition = new Vector3(0f, 1.7f, 0.15f);
         pc.cam = cam;
         pc.aimTarget = Child(player, "AimTarget");
         pc.aimTarget.transform.localPosition = new Vector3(0f, 1.5f, 0.7f);

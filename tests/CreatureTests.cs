@@ -48,7 +48,7 @@ public class CreatureTests : GameTest
         var z = go.AddComponent<Zombie>();
         z.zombieBreak = zb;
         z.vision = Child(go, "Vision").transform;
-        z.vision.localPosition = new Vector3(0f, 1.2f, 0.5f);
+        z.vision.localPosition = new Vector3(0f, 1.6f, 0.3f);
         z.maxDistance = 20f;
         z.layerMask = -1;
         z.audioSource = go.AddComponent<AudioSource>();
@@ -132,8 +132,8 @@ public class CreatureTests : GameTest
         Assert.Same(z.randomTarget, z.target);
         Assert.NotEqual(30f, z.transform.position.z);
 
-        z.transform.position = pc.transform.position + Vector3.back * 7f;
-        z.transform.rotation = Quaternion.identity;
+        z.transform.position = pc.transform.position + pc.transform.forward * 7f;
+        z.transform.rotation = Quaternion.LookRotation(-pc.transform.forward);
         Engine.Step();
         Assert.True(z.toPlayer);
         Assert.Same(pc.head.transform, z.target);
@@ -397,9 +397,8 @@ public class CreatureTests : GameTest
         PhotonNetwork.Server.PlayerEnters(new Player("Bob", 2));
         var bob = Object.Instantiate(Resources.Load<GameObject>("Player"), At(5, 5), Quaternion.identity).GetComponent<PlayerController>();
         foreach (var v in bob.GetComponentsInChildren<PhotonView>()) v.TransferOwnership(2);
-        var bone = bob.colliders[4];
-        bone.enabled = true; // a hitbox bone, shot point-blank from inside the body
-        var gun = NewGun(new Vector3(5f, 0.5f, 5.4f), Vector3.back);
+        var bone = bob.colliders[9]; // his right upper arm, shot from his side
+        var gun = NewGun(new Vector3(7f, 1.3f, 5f), Vector3.left);
         gun.singleShoot = true;
         ArmV();
         Input.SetKey(KeyCode.V, false);

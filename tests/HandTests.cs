@@ -83,6 +83,12 @@ public class HandTests : GameTest
         Assert.True(p.leftHandController.attached);
         Assert.Same(p.leftHandController, stone.GetComponent<AttachedObject>().Controller);
         Assert.Equal(12, part.layer);
+        Vector3 hand = p.handL.transform.position, held = stone.transform.position;
+        Input.SetAxis("Mouse ScrollWheel", 1f);
+        Engine.Run(0.2f);
+        Input.SetAxis("Mouse ScrollWheel", 0f);
+        Assert.True(p.handL.transform.position.y - hand.y > 0.1f);
+        Assert.True(Vector3.Distance(p.handL.transform.position - hand, stone.transform.position - held) < 0.001f);
         Press(false);
         Assert.False(p.leftHandController.attached);
         Assert.Null(stone.GetComponent<AttachedObject>());
@@ -270,7 +276,7 @@ public class HandTests : GameTest
         Drop(p, stone);
         var stick = Holding(p, "WoodStick");
         stick.AddComponent<WoodStick>();
-        stick.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        p.handL.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
         Engine.Step();
         Hit(stick, GameObject.Find("Ground").transform);
         Assert.NotNull(stick.GetComponent<Rigidbody>());

@@ -156,9 +156,13 @@ public class LevelTests : GameTest
     public void TheMastersRestartFadesOutAndReloadsTheFirstLevel()
     {
         var level = Level();
+        Assert.Equal(PlayState.Paused, level.inBlack.state);
         level.OnClickRestart();
         Assert.Equal(PlayState.Playing, level.inBlack.state);
-        Engine.Run(1.4f);
+        Engine.Run(0.9f);
+        Assert.True(level.inBlack.time < level.inBlack.duration);
+        Engine.Run(0.5f);
+        Assert.Equal(level.inBlack.duration, level.inBlack.time);
         Assert.Same(level, Find<LevelManager>());
         Engine.Run(0.2f);
         var reloaded = Find<LevelManager>();

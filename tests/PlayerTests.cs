@@ -1,3 +1,4 @@
+using System.Linq;
 using HandPhysicsExtenstions;
 using Photon.Pun;
 using Photon.Realtime;
@@ -33,6 +34,7 @@ public class PlayerTests : GameTest
         var pc = Player();
         Assert.True(pc.isMine);
         Assert.False(pc.hideObjects[0].activeSelf);
+        Assert.True(pc.colliders[4].enabled && pc.colliders[4].gameObject.activeInHierarchy);
         Assert.Same(pc.headFadeMaterial, pc.skinnedMesh.materials[0]);
         Assert.All(pc.photonViewBones, v => Assert.Equal(ViewSynchronization.Off, v.Synchronization));
         Assert.NotNull(pc.transform.Find("Jacket(Clone)"));
@@ -50,7 +52,8 @@ public class PlayerTests : GameTest
         Assert.True(other.hideObjects[0].activeSelf);
         Assert.Equal("Bob", other.nicknameText.text);
         Assert.True(other.nicknameCanvas.activeSelf);
-        Assert.True(Camera.main.transform.rotation == other.nicknameCanvas.transform.rotation);
+        Assert.Same(pc.cam.GetComponent<Camera>(), Camera.main);
+        Assert.True(Quaternion.Angle(Camera.main.transform.rotation, other.nicknameCanvas.transform.rotation) < 0.1f);
         Assert.Empty(Debug.errors);
     }
 
@@ -201,7 +204,7 @@ public class PlayerTests : GameTest
         Assert.Null(other.transform.Find("Jacket(Clone)"));
         other.photonView.RPC("SetСlothes", RpcTarget.All, 0);
         var jacket = other.transform.Find("Jacket(Clone)").GetComponent<SkinnedMeshRenderer>();
-        Assert.Equal(new[] { other.bones[2].transform, other.bones[5].transform, other.bones[8].transform }, jacket.bones);
+        Assert.True(jacket.bones.SequenceEqual(new[] { other.bones[2].transform, other.bones[5].transform, other.bones[9].transform }));
         int worn = other.GetComponentsInChildren<SkinnedMeshRenderer>().Length;
         other.photonView.RPC("SetСlothes", RpcTarget.All, 1);
         other.photonView.RPC("SetСlothes", RpcTarget.All, -1);
