@@ -26,7 +26,7 @@ public static class Scenes
     static readonly (string name, float x, float y, float length, float radius)[] bodyBones =
     {
         ("Hips", 0f, 0.9f, 0.2f, 0.14f), ("Spine", 0f, 1.1f, 0.15f, 0.13f), ("Chest", 0f, 1.25f, 0.25f, 0.15f),
-        ("Neck", 0f, 1.5f, 0.1f, 0.05f), ("Head", 0f, 1.6f, 0.2f, 0.1f),
+        ("Neck", 0f, 1.5f, 0.1f, 0.05f), ("CC_Base_Head", 0f, 1.6f, 0.25f, 0.11f),
         ("UpperArm.L", -0.2f, 1.45f, -0.28f, 0.05f), ("LowerArm.L", -0.2f, 1.17f, -0.26f, 0.04f), ("Hand.L", -0.2f, 0.91f, -0.16f, 0.04f),
         ("UpperLeg.R", 0.09f, 0.9f, -0.42f, 0.07f),
         ("UpperArm.R", 0.2f, 1.45f, -0.28f, 0.05f), ("LowerArm.R", 0.2f, 1.17f, -0.26f, 0.04f), ("Hand.R", 0.2f, 0.91f, -0.16f, 0.04f),
@@ -360,7 +360,7 @@ public static class Scenes
         pc.characterController = player.AddComponent<CharacterController>();
         pc.characterController.center = new Vector3(0f, 0.9f, 0f);
         pc.characterController.height = 1.8f;
-        pc.characterController.radius = 0.2f;
+        pc.characterController.radius = 0.1f;
         pc.animator = player.AddComponent<Animator>();
         pc.otherAnimatorController = new RuntimeAnimatorController { name = "Other" };
         pc.hitReaction = player.AddComponent<HitReaction>();

@@ -50,7 +50,7 @@ public class CreatureTests : GameTest
         z.vision = Child(go, "Vision").transform;
         z.vision.localPosition = new Vector3(0f, 1.6f, 0.3f);
         z.maxDistance = 20f;
-        z.layerMask = -1;
+        z.layerMask = ~(1 << 9);
         z.audioSource = go.AddComponent<AudioSource>();
         z.damageClips = z.attackClips = z.growlClips = clips;
         z.punchTarget = Child(go, "Punch").transform;
@@ -413,6 +413,15 @@ public class CreatureTests : GameTest
         Assert.Equal(7, gun.ammoCount);
         Assert.Same(bone, bob.hitReaction.lastCollider);
         Assert.Equal(100f, bob.health); // the damage applies on Bob's own client
+        var log = bob.gameObject.AddComponent<DamageLog>();
+        PhotonNetwork.Instantiate("Bullet", new Vector3(5f, 1.35f, 6.1f), Quaternion.LookRotation(Vector3.back));
+        Engine.Step();
+        Assert.Equal("Chest", bob.hitReaction.lastCollider.name);
+        Assert.Equal(-30f, log.damage);
+        PhotonNetwork.Instantiate("Bullet", new Vector3(5f, 1.83f, 6.1f), Quaternion.LookRotation(Vector3.back));
+        Engine.Step();
+        Assert.Equal("CC_Base_Head", bob.hitReaction.lastCollider.name);
+        Assert.Equal(-100f, log.damage);
 
         Engine.Run(1.1f);
         Touch(gun, finger);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -57,4 +58,13 @@ public abstract class GameTest
     {
         return Level().playerController;
     }
+}
+
+// The damage the last DamageCollision RPC to a player carried, as his own client receives it.
+public class DamageLog : MonoBehaviour
+{
+    public float damage;
+
+    [PunRPC]
+    void DamageCollision(Vector3 dir, Vector3 point, int bone, float force, float damage) { this.damage = damage; }
 }

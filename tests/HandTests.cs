@@ -100,6 +100,10 @@ public class HandTests : GameTest
         Touch(p, stone, 0, "OnTriggerExit");
         Touch(p, locked);
         Press(true);
+        float y = locked.transform.position.y;
+        Input.SetAxis("Mouse ScrollWheel", 1f);
+        Engine.Run(0.2f);
+        Assert.True(locked.transform.position.y <= y);
         Assert.Null(locked.GetComponent<FixedJoint>() ?? (Component)locked.GetComponent<AttachedObject>());
         Assert.Empty(Debug.errors);
     }
@@ -172,8 +176,12 @@ public class HandTests : GameTest
         var p = Player();
         var stone = Holding(p, "Stone");
         var other = OtherPlayer();
+        var log = other.gameObject.AddComponent<DamageLog>();
+        Hit(stone, other.bones[2]);
+        Assert.Equal(-10f, log.damage);
         Hit(stone, other.bones[4]);
-        Assert.Equal(1, other.hitReaction.hitCount);
+        Assert.Equal(-20f, log.damage);
+        Assert.Equal(2, other.hitReaction.hitCount);
         Assert.Same(other.colliders[4], other.hitReaction.lastCollider);
 
         var z = NewZombie();

@@ -12,6 +12,8 @@ public class HandPhysicsController : MonoBehaviour
     public float sensitivityRotateHands = 1f;
     public bool attached;
     [System.NonSerialized] public AttachedObject attachedObject;
+    // The held body, and the one the game let go (AttachedObject.Detach) during this bend, which the fingers don't retake.
+    Rigidbody held, letGo;
 
     public bool IsBending
     {
@@ -63,7 +65,8 @@ public class HandPhysicsController : MonoBehaviour
         float dt = Time.fixedDeltaTime;
         foreach (var f in Parts.Fingers)
             if (f != null) f.Step(Fingers.RotationMode == FingerRotationMode.Instant ? 1f : Fingers.BendSpeed * dt);
-        if (attached && attachedObject == null) attached = false;
+        if (!IsBending) letGo = null;
+        if (attached && attachedObject == null) { attached = false; letGo = held; }
         if (attached || !IsBending) return;
         foreach (var f in Parts.Fingers)
         {
@@ -80,6 +83,7 @@ public class HandPhysicsController : MonoBehaviour
 
     bool Grab(Rigidbody rb)
     {
+        if (rb == letGo) return false;
         var ao = rb.GetComponent<AttachedObject>();
         if (ao != null && ao.Controller != null && ao.Controller != this) return false;
         if (ao == null) ao = rb.gameObject.AddComponent<AttachedObject>();
@@ -89,6 +93,7 @@ public class HandPhysicsController : MonoBehaviour
         ao.playerController = playerController;
         ao.Attach(this, OnObjectDetached);
         attachedObject = ao;
+        held = rb;
         attached = true;
         return true;
     }
