@@ -574,7 +574,7 @@ public class LaunchManager : MonoBehaviourPunCallbacks
             { "lobby", false }
         };
         PhotonNetwork.CurrentRoom.SetCustomProperties(properties);
-        PhotonNetwork.LoadLevel(createCurrentMap);
+        PhotonNetwork.LoadLevel(maps[(int)PhotonNetwork.CurrentRoom.CustomProperties["map"]].mapName);
     }
 
     public void Quit()

@@ -87,7 +87,7 @@ public class SaveManager : MonoBehaviour
 
     public void SendSaveFile() {
         if (ES3.KeyExists("PointSave", fileSave)) {
-            string jsonString = File.ReadAllText(Application.dataPath + "/" + "PointSave" + ".es3");
+            string jsonString = ES3.LoadRawString(fileSave);
 
                 photonView.RPC("Load", RpcTarget.AllBuffered, jsonString);
         }
@@ -95,7 +95,7 @@ public class SaveManager : MonoBehaviour
 
     [PunRPC]
     public void Load(string jsonString) {
-        File.WriteAllText(Application.dataPath + "/" + "PointSave" + ".es3", jsonString);
+        ES3.SaveRaw(jsonString, fileSave);
 
         foreach (Transform transform in transforms)
         {

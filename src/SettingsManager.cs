@@ -183,6 +183,8 @@ public class SettingsManager : MonoBehaviour
             Resolution resolution = Screen.currentResolution;
             index = System.Array.IndexOf(resolutions, resolution);
         }
+        // A current mode missing from the list, or an index stored for another display, falls back into it.
+        index = Mathf.Clamp(index, 0, resolutions.Length - 1);
 
         selectorResolution.SetIndex(index);
         OnResolution();

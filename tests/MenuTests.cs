@@ -286,6 +286,7 @@ public class MenuTests : GameTest
         m.joinPasswordText.text = "pw";
         m.ServerJoinPasswordConnect();
         Engine.Run(0.5f);
+        m.CreateServer(false); // browsing the create panel picks its own map
         PhotonNetwork.Server.PlayerLeaves(host);
         Engine.Step();
         m.StartGame();

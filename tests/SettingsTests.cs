@@ -93,5 +93,13 @@ public class SettingsTests : GameTest
         Assert.True(Screen.fullScreen);
         Assert.Equal(DepthOfFieldMode.Off, Dof(s));
         Assert.Empty(Debug.errors);
+        // A current mode the list lacks falls back to its first; the rest still loads.
+        Scenes.Register();
+        PlayerPrefs.DeleteKey("Resolution"); PlayerPrefs.DeleteKey("FullScreen");
+        Screen.resolutions = new[] { new Resolution(1280, 720, 60) };
+        Menu(false);
+        Engine.Run(0.1f);
+        Assert.Equal((0, 1280, 1), (I("Resolution"), Screen.width, I("FullScreen")));
+        Assert.Empty(Debug.errors);
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for Easy Save 3 (ES3): a key/value store per file, written as JSON text under Application.dataPath.
+// Stand-in for Easy Save 3 (ES3): a key/value store per file, written as JSON text under Application.persistentDataPath
+// (Easy Save's default folder).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +14,7 @@ public static class ES3
 
     static string PathOf(string filePath)
     {
-        return Path.IsPathRooted(filePath) ? filePath : Path.Combine(Application.dataPath, filePath);
+        return Path.IsPathRooted(filePath) ? filePath : Path.Combine(Application.persistentDataPath, filePath);
     }
 
     static JsonObject Read(string filePath)
@@ -45,6 +46,18 @@ public static class ES3
     public static T Load<T>(string key, string filePath, T defaultValue)
     {
         return KeyExists(key, filePath) ? Load<T>(key, filePath) : defaultValue;
+    }
+
+    // The file's text as it is stored.
+    public static string LoadRawString(string filePath = DefaultFile)
+    {
+        return File.ReadAllText(PathOf(filePath));
+    }
+
+    public static void SaveRaw(string str, string filePath = DefaultFile)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(PathOf(filePath)));
+        File.WriteAllText(PathOf(filePath), str);
     }
 
     public static bool KeyExists(string key, string filePath = DefaultFile)
