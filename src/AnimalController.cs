@@ -178,7 +178,7 @@ public class AnimalController : MonoBehaviourPunCallbacks, IOnEventCallback
             animator.SetBool("Eats", eats);
             
             // A player chase is never interrupted by spotting another player. It ends only by
-            // distance or a failed bite.
+            // distance, a failed bite or the player leaving.
             if (typeTarget != TypeTarget.Player)
             {
                 Vision();
@@ -233,6 +233,11 @@ public class AnimalController : MonoBehaviourPunCallbacks, IOnEventCallback
                     }
                 }
             }
+            else if (typeTarget == TypeTarget.Player)
+            {
+                // The chased player has left the room.
+                photonView.RPC("Target", RpcTarget.All, 0, (int) TypeTarget.None);
+            }
 
             // The idle timer counts only in the None state and only while not eating. After
             // searchTime seconds (5 by default) the creature heads home, or to the destroy target
@@ -282,9 +287,8 @@ public class AnimalController : MonoBehaviourPunCallbacks, IOnEventCallback
         else
         {
             target = null;
-            // Every client that receives this sends its own Scream RPC to all, so the scream
-            // trigger fires once per client on each client.
-            photonView.RPC("Scream", RpcTarget.All);
+            // Every client receives this, so each plays the scream once itself.
+            Scream();
         }
 
         typeTarget = (TypeTarget)type;

@@ -29,7 +29,7 @@ public class AnimalEat : MonoBehaviour
         {
             // Each client damages only its own player, so the health change happens exactly once
             // across the network.
-            if (other.gameObject.GetComponent<PhotonView>().IsMine)
+            if (other.gameObject.GetComponentInParent<PhotonView>().IsMine)
             {
                 enemy = other.gameObject;
                 eating = true;
@@ -42,7 +42,7 @@ public class AnimalEat : MonoBehaviour
     {
         if (other.gameObject.tag == "Player")
         {
-            if (other.gameObject.GetComponent<PhotonView>().IsMine)
+            if (other.gameObject.GetComponentInParent<PhotonView>().IsMine)
             {
                 timeEating = 0;
                 eating = false;
@@ -52,7 +52,7 @@ public class AnimalEat : MonoBehaviour
 
     private void Update()
     {
-        if (eating)
+        if (eating && enemy != null)
         {
             // The bite repeats each time more than 1 second has built up, then the count resets to
             // 0. The first bite is already dealt on entry.

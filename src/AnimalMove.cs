@@ -205,7 +205,12 @@ public class AnimalMove : MonoBehaviour
                                 // The target is followed only when attacking, and only until an
                                 // obstacle has forced a random detour. A fleeing creature keeps
                                 // its random point. Once the target is more than distanceToNormal
-                                // away, the creature gives up.
+                                // away, or gone from the room, the creature gives up.
+                                if (!normal && target == null)
+                                {
+                                        Normal();
+                                }
+
                                 if (!normal)
                                 {
                                         if (canAttack)
@@ -461,9 +466,9 @@ public class AnimalMove : MonoBehaviour
         private void RotationTarget ()
         {
                 transform.rotation = Quaternion.Slerp(transform.rotation, rotToTarget, speedRotation * Time.deltaTime);
-                // The sign of the yaw difference is reduced to -1, 0 or 1 with a 10-degree dead
-                // zone. A wrap across 0/360 can give the wrong sign.
-                turn = rotToTarget.eulerAngles.y - transform.localEulerAngles.y;
+                // The sign of the yaw difference, taken the short way round 0/360, is reduced to
+                // -1, 0 or 1 with a 10-degree dead zone.
+                turn = Mathf.DeltaAngle(transform.localEulerAngles.y, rotToTarget.eulerAngles.y);
                 
                 if (turn > 10f)
                 {

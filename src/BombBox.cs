@@ -18,6 +18,7 @@ public class BombBox : MonoBehaviour
     /// </summary>
     int time = 10;
     bool activated;
+    Coroutine timer;
     AudioSource audioSource;
     public AudioClip[] clips;
     public GameObject bomb;
@@ -34,15 +35,19 @@ public class BombBox : MonoBehaviour
     {
         audioSource.clip = clips[2];
         audioSource.Play();
+        anim["BombBoxOpen"].speed = 1;
         anim.Play("BombBoxOpen");
         activated = true;
-        StartCoroutine(Timer(2));
+        timer = StartCoroutine(Timer(2));
     }
 
     [PunRPC]
     public void Deactivate()
     {
         activated = false;
+        // The waiting tick stops, so opening again starts one countdown, not two.
+        if (timer != null)
+            StopCoroutine(timer);
         audioSource.clip = clips[2];
         audioSource.Play();
         // Plays the open clip backwards from its end so the box closes.
@@ -65,7 +70,7 @@ public class BombBox : MonoBehaviour
             {
                 time--;
                 textDisplay.text = time.ToString();
-                StartCoroutine(Timer(1));
+                timer = StartCoroutine(Timer(1));
                 audioSource.clip = clips[0];
                 audioSource.Play();
             }else if (photonView.IsMine)

@@ -54,11 +54,12 @@ public class DigitalLock : MonoBehaviour
             code += inf.ToString();
             textDisplay.text = code;
 
-            // The first press on the owner arms the bomb for everyone and starts the alarm lights
-            // and siren.
-            if (firstPressed == false && photonView.IsMine)
+            // The first press starts the alarm lights and siren on every client; the owner arms
+            // the bomb for everyone.
+            if (firstPressed == false)
             {
-                photonViewBomb.RPC("Activate", RpcTarget.All);
+                if (photonView.IsMine)
+                    photonViewBomb.RPC("Activate", RpcTarget.All);
                 animFlasher.Play();
                 sirena.SetActive(true);
                 firstPressed = true;

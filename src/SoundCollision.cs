@@ -23,12 +23,11 @@ public class SoundCollision : MonoBehaviour
         // Only the owner detects hits and broadcasts them, with a 0.1 second wait between sounds.
         if(photonView.IsMine && ready) {
             if (collision.relativeVelocity.magnitude > 0.05f) {
-                // The clip is chosen on the owner only; other clients play whatever clip their
-                // source already holds.
-                audioSource.clip = clips[Random.Range(0, clips.Length)];
+                // The clip is chosen on the owner and sent, so every client plays the same one.
+                int clip = Random.Range(0, clips.Length);
                 // Volume grows with impact speed, e.g. 3 m/s times 0.2 gives 0.6.
                 float volume = collision.relativeVelocity.magnitude * multiplier;
-                photonView.RPC("PlaySound", RpcTarget.All, volume);
+                photonView.RPC("PlaySound", RpcTarget.All, volume, clip);
                 ready = false;
                 StartCoroutine(Timer());
             }
@@ -43,8 +42,9 @@ public class SoundCollision : MonoBehaviour
     }
 
     [PunRPC]
-    public void PlaySound(float _volume)
+    public void PlaySound(float _volume, int _clip)
     {
+        audioSource.clip = clips[_clip];
         audioSource.volume = _volume;
         audioSource.Play();
 

@@ -76,7 +76,7 @@ public class TractorController : MonoBehaviour
             if (!tractorCrashed)
                 RotateWheels();
 
-            if (!tractorMove && tractorStarted && leverGearState != 0)
+            if (!tractorMove && tractorStarted && leverGearState != 0 && photonView.IsMine)
             {
                 photonView.RPC("TractorMove", RpcTarget.All, leverGearState);
                 tractorMove = true;

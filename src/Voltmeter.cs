@@ -56,7 +56,7 @@ public class Voltmeter : MonoBehaviour
                 UseBattery();
                 state = 2;
             }
-            if (battery.chargeLevel == 100)
+            if (connected && battery.chargeLevel == 100)
             {
                 state = 1;
             }

@@ -13,7 +13,7 @@ public class ZoneDestroy : MonoBehaviour
         Debug.Log("ZoneDestroy: " + other.name);
         var photonView = other.GetComponentInParent<PhotonView>();
 
-        if (photonView.InstantiationId == 0)
+        if (photonView == null || photonView.InstantiationId == 0)
         {
             Debug.Log("Destroy Offline");
             Destroy(other.gameObject);

@@ -256,6 +256,12 @@ public class CreatureTests : GameTest
         m.triggerEat.SendMessage("OnTriggerExit", pc.trigger);
         Engine.Run(1.1f);
         Assert.Equal(health - 30f, pc.health);
+        var arm = Child(pc.gameObject, "Arm", typeof(BoxCollider)).GetComponent<Collider>(); // no view of its own
+        arm.tag = "Player";
+        m.triggerEat.SendMessage("OnTriggerEnter", arm);
+        m.triggerEat.SendMessage("OnTriggerExit", arm);
+        Engine.Run(1.1f);
+        Assert.Equal(health - 45f, pc.health);
 
         m.transform.position += Vector3.right * 30f;
         Engine.Step();
@@ -268,6 +274,15 @@ public class CreatureTests : GameTest
         Engine.Run(3f);
         Assert.False(f.normal);
         Assert.NotEqual(pc.transform.position, f.pos);
+
+        var w = PhotonNetwork.Instantiate("Wolf", At(2, 14), Quaternion.LookRotation(Vector3.back)).GetComponent<AnimalController>();
+        Engine.Step();
+        Assert.Equal(Type.Player, w.typeTarget);
+        m.triggerEat.SendMessage("OnTriggerEnter", arm);
+        Object.Destroy(pc.gameObject); // left the room while chased and bitten
+        Engine.Run(1.1f);
+        Assert.True(f.normal && w.typeTarget == Type.None);
+        Assert.Empty(Debug.errors);
     }
 
     [Fact]

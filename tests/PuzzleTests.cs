@@ -301,6 +301,15 @@ public class PuzzleTests : GameTest, IDisposable
         Assert.True(doorAnim.isPlaying);
         Engine.Run(15f);
         Assert.True(bomb.bomb.activeSelf);
+
+        var open = bomb.GetComponent<Animation>()["BombBoxOpen"];
+        Rpc(bomb, "Activate");
+        Engine.Run(0.3f);
+        Assert.Equal(0.3f, open.time, 1); // opens again, forwards
+        Rpc(bomb, "Deactivate");
+        Rpc(bomb, "Activate");
+        Engine.Run(2.5f);
+        Assert.Equal("8", bomb.textDisplay.text); // one countdown, from 9
     }
 
     [Fact]

@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public override string name { get { return gameObject != null ? gameObject.name : base.name; } set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
-        public Transform transform { get { return gameObject.transform; } }
+        public Transform transform { get { if (destroyed) throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it."); return gameObject.transform; } }
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         internal bool awoken;
 
@@ -47,6 +47,8 @@ namespace UnityEngine
         internal override bool IsEnabled { get { return enabledField; } }
     }
 
+    public class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
+
     public class Coroutine
     {
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -72,6 +74,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
         public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, routine); }
+        public void StopCoroutine(Coroutine routine) { if (routine == null) throw new NullReferenceException("routine is null"); routine.done = true; }
 
         public static void print(object message) { Debug.Log(message); }
     }
