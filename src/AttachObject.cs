@@ -167,10 +167,13 @@ public class AttachObject : MonoBehaviour
     [PunRPC]
     public void Attached(bool state)
     {
-        // Attached can arrive over RPC before Start has run on this client.
+        // Attached can arrive over RPC before Start has run on this client, so what Start looks up
+        // is looked up here.
         if (r == null)
         {
             r = GetComponent<Rigidbody>();
+            pickableObject = GetComponent<PickableObject>();
+            photonView = GetComponent<PhotonView>();
         }
 
         if (state)

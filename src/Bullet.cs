@@ -26,9 +26,9 @@ public class Bullet : MonoBehaviour
 
     void Update()
     {
-        // Removes the bullet once its sound has stopped. This runs on every client, so the sound
+        // The owner removes the bullet on every client once its sound has stopped, so the sound
         // must still be playing when Update first runs.
-        if (!audioSource.isPlaying)
+        if (photonView.IsMine && !audioSource.isPlaying)
         {
             PhotonNetwork.Destroy(photonView);
         }

@@ -34,7 +34,7 @@ public class CharacterCloth : MonoBehaviour
         clothing = Instantiate(clothing);
         if (avatar == null)
         {
-            Start();
+            ClothesUpdate();
         }
         wornClothing.Add(stitcher.Stitch(clothing, avatar));
         Destroy(clothing);

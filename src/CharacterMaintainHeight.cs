@@ -36,9 +36,14 @@ public class CharacterMaintainHeight : MonoBehaviour
 
 	    if (Physics.Raycast(rayGround, out raycastHit, groundDistance,layerGround))
 	    {
-		    desiredHeight = 1.38f;
+		    ground = true;
+		    // While the hand holds its captured height, the hold below pulls instead.
+		    if (!positionHand)
+		    {
+			    desiredHeight = 1.38f;
 
-		    DesiredHeight();
+			    DesiredHeight();
+		    }
         }
 		else
 		{

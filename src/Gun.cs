@@ -41,7 +41,7 @@ public class Gun : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (Input.GetKeyUp(KeyCode.V)) {
+        if (!Input.GetKey(KeyCode.V)) {
             canShoot = true;
         }
     }

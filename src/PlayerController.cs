@@ -261,6 +261,11 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
                 currentTarget = foreamR;
                 curOffset = rightOffset;
             }
+            else
+            {
+                currentTarget = foreamL;
+                curOffset = leftOffset;
+            }
 
             status = FindObjectOfType<Status>();
             SkinnedMeshHead(headFadeMaterial);
@@ -829,8 +834,8 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
 
         if (headRotate && !resetPose && !crouch)
         {
-                Mathf.Clamp(aimTarget.transform.localPosition.z, 0.3f, 1f);
-            aimTarget.transform.localPosition = new Vector3(xAim, yAim, aimTarget.transform.localPosition.z);
+            float zAim = Mathf.Clamp(aimTarget.transform.localPosition.z, 0.3f, 1f);
+            aimTarget.transform.localPosition = new Vector3(xAim, yAim, zAim);
         }
         else if (resetPose)
         {

@@ -2,8 +2,8 @@ using UnityEngine;
 using Photon.Pun;
 
 /// <summary>
-/// A short-lived flying spark. The owner destroys it unless it reaches a firewood trigger, which
-/// lights nearby firewood.
+/// A short-lived flying spark. The owner destroys it unless it reaches a firewood trigger with
+/// enough firewood nearby, which it lights.
 /// </summary>
 public class Spark : MonoBehaviour
 {
@@ -70,6 +70,13 @@ public class Spark : MonoBehaviour
                     break;
                 }
             }
+        }
+
+        // Too few firewood: the spark flies on and dies on its timer, and may try the next pile.
+        if (amount < requiredAmountFirewood)
+        {
+            amount = 0;
+            enter = false;
         }
     }
 

@@ -74,6 +74,8 @@ public class Torch : MonoBehaviour
     public void Burned()
     {
         particleSystem.Stop();
+        // A torch that is out lights nothing.
+        tag = "Untagged";
     }
 
     [PunRPC]

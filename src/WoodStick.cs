@@ -30,7 +30,9 @@ public class WoodStick : MonoBehaviour
         if (other.tag == "Fire" && tag == "WoodStickAnimal")
         {
             GetComponentInChildren<Food>().onFire = true;
-            photonView.RPC("DetachHitObject", RpcTarget.All);
+            // Only the owner sends the detach, so it runs once on each client.
+            if (photonView.IsMine)
+                photonView.RPC("DetachHitObject", RpcTarget.All);
         }
     }
 

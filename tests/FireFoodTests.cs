@@ -71,6 +71,7 @@ public class FireFoodTests : GameTest
         Engine.Run(torch.particleSystem.lifetime + 0.1f);
         Assert.False(torch.effect.activeSelf);
         Assert.True(torch != null);
+        Assert.Equal("Untagged", torch.tag);
 
         torch.SendMessage("OnTriggerEnter", Contact("Fire"));
         Engine.Run(1.9f);
@@ -123,7 +124,7 @@ public class FireFoodTests : GameTest
         var spark = Spawn("Spark");
         spark.SendMessage("OnTriggerEnter", Contact("FirewoodTrigger"));
         Engine.Run(1f);
-        Assert.True(spark != null);
+        Assert.True(spark == null);
         Assert.Equal(0, Count("FirewoodBurning"));
         pile[4].SendMessage("OnTriggerExit", water);
         Assert.Equal("Firewood", pile[4].tag);
@@ -189,6 +190,7 @@ public class FireFoodTests : GameTest
     [Fact]
     public void WoodStickSkewersFoodDropsItCookingAtFireAndStandsInGround()
     {
+        Level();
         var stick = new GameObject("Stick", typeof(PhotonView), typeof(Rigidbody), typeof(PickableObject), typeof(WoodStick)) { tag = "WoodStick" };
         new GameObject("Mesh").transform.SetParent(stick.transform);
         new GameObject("Tip").transform.SetParent(stick.transform);
@@ -210,6 +212,10 @@ public class FireFoodTests : GameTest
 
         Engine.Run(1f);
         Assert.Equal("WoodStickAnimal", stick.tag);
+        Owner2(view); // another client's stick: its owner detaches
+        stick.SendMessage("OnTriggerEnter", fire);
+        Assert.Equal(stick.transform, food.transform.parent);
+        view.TransferOwnership(PhotonNetwork.LocalPlayer);
         stick.SendMessage("OnTriggerEnter", fire);
         var pickable = food.GetComponent<PickableObject>();
         Assert.Null(food.transform.parent);

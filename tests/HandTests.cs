@@ -119,12 +119,16 @@ public class HandTests : GameTest
         var ignored = Item("Ignored");
         ignored.layer = 2;
         var bodiless = Item("Bodiless", body: false);
-        foreach (var go in new[] { plain, off, ignored, bodiless }) Touch(p, go);
+        var offPart = Child(off, "Part", typeof(BoxCollider));
+        foreach (var go in new[] { plain, off, offPart, ignored, bodiless }) Touch(p, go);
         Assert.Empty(finger.TouchingObjects);
         Assert.Null(bodiless.GetComponent<Rigidbody>());
 
         var stone = Item("Stone");
+        var part = Child(stone, "Part", typeof(BoxCollider));
         Touch(p, stone);
+        Touch(p, part);
+        Touch(p, part, 0, "OnTriggerExit");
         Assert.True(finger.IsTouchingAnyObject);
         Touch(p, stone, 0, "OnTriggerExit");
         Assert.False(finger.IsTouchingAnyObject);
@@ -220,6 +224,7 @@ public class HandTests : GameTest
         Engine.Step();
         Hit(stone, wood);
         Assert.Equal(85f, wood.health);
+        Hit(stone, Target("Wood").transform); // a Wood without Damage only sounds
         Hit(stone, part);
         Assert.Equal(90f, part.health);
         Hit(stone, lk.transform);
@@ -327,6 +332,10 @@ public class HandTests : GameTest
         fuse.SendMessage("OnTriggerExit", socket.GetComponent<Collider>());
         Assert.False(box.stateA);
         Assert.False(attach.attached);
+        // The arrival can reach a client before the item's Start has run there.
+        var late = Item("Fuse").AddComponent<AttachObject>();
+        late.GetComponent<PhotonView>().RPC("Attached", RpcTarget.All, true);
+        Assert.True(late.attached);
         Assert.Empty(Debug.errors);
     }
 

@@ -132,6 +132,13 @@ public class PlayerTests : GameTest
     public void D3_SwitchingHandsAndHeadAimWithCameraFollowingTheHead()
     {
         var pc = Player();
+        pc.looksAtHands = true; // the aim drifts toward the active (left) hand from the start
+        var aim = pc.aimTarget.transform;
+        float d = Vector3.Distance(aim.position, pc.foreamL.transform.position);
+        Engine.Run(0.5f);
+        Assert.True(Vector3.Distance(aim.position, pc.foreamL.transform.position) < d);
+        Assert.Empty(Debug.errors);
+        pc.looksAtHands = false;
         Input.SetButton("Switching Hands", true);
         Engine.Step();
         Assert.False(pc.left);
@@ -202,6 +209,8 @@ public class PlayerTests : GameTest
         Player();
         var other = Remote(out _);
         Assert.Null(other.transform.Find("Jacket(Clone)"));
+        other.characterCloth.Wear(other.clothKits[0].clothes[0]);
+        Assert.NotNull(other.transform.Find("Jacket(Clone)"));
         other.photonView.RPC("SetСlothes", RpcTarget.All, 0);
         var jacket = other.transform.Find("Jacket(Clone)").GetComponent<SkinnedMeshRenderer>();
         Assert.True(jacket.bones.SequenceEqual(new[] { other.bones[2].transform, other.bones[5].transform, other.bones[9].transform }));
@@ -278,6 +287,20 @@ public class PlayerTests : GameTest
         height.inRelationTo.position = new Vector3(0f, 2f, 0f);
         Engine.Run(2f);
         Assert.Equal(3.38f, body.transform.position.y, 2);
+
+        // Over ground, a hand that holds something keeps the height it had when it took hold.
+        height.inRelationTo = null;
+        new GameObject("Ground", typeof(BoxCollider)).layer = 8;
+        height.layerGround = 1 << 8;
+        height.handPhysicsController = new GameObject("Hand").AddComponent<HandPhysicsController>();
+        height.handPhysicsController.enabled = false;
+        height.handPhysicsController.attached = true;
+        body.transform.position = new Vector3(0f, 1f, 0f);
+        Engine.Run(2f);
+        Assert.Equal(1f, body.transform.position.y, 1);
+        height.handPhysicsController.attached = false;
+        Engine.Run(2f);
+        Assert.Equal(1.38f, body.transform.position.y, 2);
     }
 
     [Fact]

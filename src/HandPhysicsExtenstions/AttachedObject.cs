@@ -254,7 +254,7 @@ namespace HandPhysicsExtenstions
                     {
                         damageObject.Damaging(damage);
                     }
-                    dmgParams[0] = damageObject.displayName;
+                    if (damageObject) dmgParams[0] = damageObject.displayName;
                     dmgParams[1] = damage.ToString();
 
 					PhotonNetwork.Instantiate("SoundHitWood", hitPoint, rot, 0);

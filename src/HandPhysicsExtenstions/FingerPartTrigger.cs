@@ -40,7 +40,7 @@ namespace HandPhysicsExtenstions
                     return; // if we also can't find one on the parent, return don't do anything
                 }
             }
-            else if (!pickObj.Pickable)
+            if (!pickObj.Pickable)
             {
                 return;
             }
@@ -67,18 +67,19 @@ namespace HandPhysicsExtenstions
                     return;
                 }
             }
-            // The list is kept free of duplicates, so one exit event is enough to remove an entry.
-            if (ParentFingerPart.TouchingObjects.Contains(rb)) return; // if that rb is already in the defining script, ignore
-            ParentFingerPart.TouchingObjects.Add(rb); // if not, add it to the TouchingObjects list
+            // Each touching collider adds its own entry, so the rb stays listed until the last of its
+            // colliders has left.
+            ParentFingerPart.TouchingObjects.Add(rb); // add it to the TouchingObjects list
             ParentFingerPart.IsTouchingAnyObject = true;
         }
 
         /// <summary>
-        /// None of the enter filters are repeated here. Any pickable Rigidbody is looked up, and
-        /// the Contains check makes untracked ones a no-op.
+        /// Of the enter filters only the ParentFingerPart check is repeated here. Any pickable
+        /// Rigidbody is looked up, and the Contains check makes untracked ones a no-op.
         /// </summary>
         private void OnTriggerExit(Collider col)
         {
+            if (!ParentFingerPart) return; // check to make sure the defining script exists
             PickableObject pickObj = col.GetComponent<PickableObject>(); // try to find a PickableObject on the current collider we're touching
             if (!pickObj)
             {
