@@ -41,7 +41,10 @@ public class WoodStick : MonoBehaviour
     {
         Debug.Log("Attached " + state);
         if (r == null)
+        {
             r = GetComponent<Rigidbody>();
+            pickableObject = GetComponent<PickableObject>();
+        }
         if (state)
         {
             pickableObject.hasRigidbody = false;
