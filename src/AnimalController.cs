@@ -104,7 +104,7 @@ public class AnimalController : MonoBehaviourPunCallbacks, IOnEventCallback
     /// </summary>
     public void OnEvent(EventData photonEvent)
     {
-        if (photonEvent.Code == (byte)3)
+        if (photonEvent.Code == 3)
         {
             object[] data  = photonEvent.CustomData as object[];
 
@@ -391,7 +391,7 @@ public class AnimalController : MonoBehaviourPunCallbacks, IOnEventCallback
 
         // The cast range is 5 shorter than the give-up distance (15 vs 20 by default). A player
         // spotted at the edge of vision therefore does not get dropped right away.
-        if(Physics.SphereCast(aim.position, 3f, aim.forward, out hit, distanceToPlayer-5, (int) layers))
+        if(Physics.SphereCast(aim.position, 3f, aim.forward, out hit, distanceToPlayer-5, layers))
         {
             GameObject body = hit.transform.root.gameObject;
         

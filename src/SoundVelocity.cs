@@ -119,7 +119,7 @@ public class SoundVelocity : MonoBehaviour, IPunObservable
                 {
                     Debug.Log(name + " send Signal");
 
-                    byte evCode = (byte)3;
+                    byte evCode = 3;
                     object[] content = new object[] { photonView.ViewID };
                     RaiseEventOptions raiseEventOptions = new RaiseEventOptions { Receivers = ReceiverGroup.MasterClient };
                     SendOptions sendOptions = new SendOptions { Reliability = true };

@@ -32,7 +32,7 @@ public class SpawnAnimal : MonoBehaviourPunCallbacks, IOnEventCallback
 
     public void OnEvent(EventData photonEvent)
     {
-        if (photonEvent.Code == (byte)3)
+        if (photonEvent.Code == 3)
         {
             object[] customData = photonEvent.CustomData as object[];
 

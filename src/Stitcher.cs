@@ -46,7 +46,7 @@ public class Stitcher
 
         for (var i = 0; i < sources.Length; i++)
         {
-            targets[i] = DictionaryExtensions.Find<string, Transform>(transformCatalog, sources[i].name);
+            targets[i] = DictionaryExtensions.Find(transformCatalog, sources[i].name);
         }
 
         return targets;

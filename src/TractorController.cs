@@ -125,7 +125,7 @@ public class TractorController : MonoBehaviour
         FL_Wheel.steerAngle = FR_Wheel.steerAngle = steeringWheelY = angleSteeringWheel.Evaluate(Mathf.Round(steeringWheelY));
 
         // Меняет угол самого меша(ов)
-        FL_MeshRoot.localEulerAngles = FR_MeshRoot.localEulerAngles = new Vector3(0, (float)steeringWheelY, 0);
+        FL_MeshRoot.localEulerAngles = FR_MeshRoot.localEulerAngles = new Vector3(0, steeringWheelY, 0);
 
         FL_Mesh.Rotate(FL_Wheel.rpm / 60 * 360 * Time.deltaTime, 0, 0, Space.Self);
         FR_Mesh.Rotate(FR_Wheel.rpm / 60 * 360 * Time.deltaTime, 0, 0, Space.Self);

@@ -176,7 +176,7 @@ namespace Footsteps
             // 0.15.
             float volume = UnityEngine.Random.Range(minVolume, maxVolume);
 
-            if ((bool)footstep)
+            if (footstep)
             {
                 audioSource.PlayOneShot(footstep, volume);
             }
