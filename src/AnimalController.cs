@@ -281,8 +281,7 @@ public class AnimalController : MonoBehaviourPunCallbacks, IOnEventCallback
                 return;
             }
 
-            Transform tr = view.transform;
-            target = tr;
+            target = view.transform;
         }
         else
         {

@@ -892,9 +892,8 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
     private void SkinnedMeshHead(Material materialHead)
     {
         Material[] materials = skinnedMesh.materials;
-        Material material = materialHead;
-        materials[0] = material;
-        materials[5] = material;
+        materials[0] = materialHead;
+        materials[5] = materialHead;
         skinnedMesh.materials = materials;
     }
 

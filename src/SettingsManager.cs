@@ -157,10 +157,6 @@ public class SettingsManager : MonoBehaviour
                 isOn = true;
             }
         }
-        else
-        {
-            int currentVSync = QualitySettings.vSyncCount;
-        }
 
         sliderVSync.SetAnimateSwitch(isOn);
         OnVSync();

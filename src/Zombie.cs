@@ -200,8 +200,7 @@ public class Zombie : MonoBehaviourPunCallbacks, IOnEventCallback
             animator.SetBool("Eating", eating);
             animator.SetBool("Growl", growl);
             animator.SetBool("Dead", dead);
-            Vector3 velocity = agent.velocity;
-            var speed = velocity.sqrMagnitude;
+            var speed = agent.velocity.sqrMagnitude;
             animator.SetFloat("Forward", speed, 0.1f, Time.deltaTime);
         }
     }

@@ -101,25 +101,23 @@ namespace HandPhysicsExtenstions
             list.Add(Forearm);
             list.Add(Wrist);
 
-            System.Collections.Generic.List<HandPart> res = list;
-
             // An empty finger list adds a null so that CheckIfNull reports the setup as
             // incomplete.
             if (Fingers.Length == 0)
             {
-                res.Add(null);
-                return res.ToArray();
+                list.Add(null);
+                return list.ToArray();
             }
 
             for (int i = 0; i < Fingers.Length; i++)
             {
                 if (Fingers[i] != null)
-                    res.AddRange(Fingers[i].Parts);
+                    list.AddRange(Fingers[i].Parts);
                 else
-                    res.Add(null);
+                    list.Add(null);
             }
 
-            return res.ToArray();
+            return list.ToArray();
         }
 
         /// <summary>
