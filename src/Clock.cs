@@ -59,18 +59,18 @@ public class Clock : MonoBehaviour
     [PunRPC]
     public void SetClock(float hourCur, float minCur)
     {
-        // sec is really minutes; hour and minutes are zero-padded to two digits, so 9:05 gives code "0905".
-        string sec = minCur.ToString();
+        // Hour and minutes are zero-padded to two digits, so 9:05 gives code "0905".
+        string min = minCur.ToString();
         if(minCur < 10)
         {
-            sec = 0 + sec;
+            min = 0 + min;
         }
         string hour = hourCur.ToString();
         if(hourCur < 10)
         {
             hour = 0 + hour;
         }
-        code = hour + sec;
+        code = hour + min;
         // Folds 13 to 23 into 1 to 11 for the hour-hand curve. 0 and 12 stay as they are, so the
         // curve has to cover both.
         if (hourCur > 12)
@@ -81,7 +81,7 @@ public class Clock : MonoBehaviour
         arrowHour.transform.localEulerAngles = new Vector3(0, 180, rotArrowHour.Evaluate(hourCur));
         arrowMin.transform.localEulerAngles = new Vector3(-180, 0, rotArrowMin.Evaluate(minCur));
         audioSource.Play();
-        text.text = "As of now, it stands at " + hour + ":" + sec;
+        text.text = "As of now, it stands at " + hour + ":" + min;
         cutscene.Play();
         Debug.Log("Code " + code);
         col.enabled = false;

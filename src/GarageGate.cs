@@ -33,8 +33,8 @@ public class GarageGate : MonoBehaviour
 
         audioSource.Play();
 
-        foreach (Rigidbody t in bones) {
-            t.isKinematic = false;
+        foreach (Rigidbody bone in bones) {
+            bone.isKinematic = false;
         }
     }
 }

@@ -153,9 +153,9 @@ public class LaunchManager : MonoBehaviourPunCallbacks
         if (filterMapsDropdown != null)
         {
             filterMapsDropdown.options.Add (new Dropdown.OptionData() {text = "All Maps"});
-            foreach (Map maps in maps)
+            foreach (Map map in maps)
             {
-                filterMapsDropdown.options.Add (new Dropdown.OptionData() {text = maps.mapName});
+                filterMapsDropdown.options.Add (new Dropdown.OptionData() {text = map.mapName});
             }
             serverCurrentMap = filterMapsDropdown.options[filterMapsDropdown.value].text;
         }
@@ -206,12 +206,12 @@ public class LaunchManager : MonoBehaviourPunCallbacks
     public void CurrentMap(string nameMap)
     {
         createCurrentMap = nameMap;
-        foreach (Map maps in maps)
+        foreach (Map map in maps)
         {
-            if (maps.mapName == createCurrentMap)
+            if (map.mapName == createCurrentMap)
             {
-                maxPlayers = maps.maxPlayers;
-                currentMaxPlayers = maps.maxPlayers;
+                maxPlayers = map.maxPlayers;
+                currentMaxPlayers = map.maxPlayers;
                 maxPlayersText.text = maxPlayers.ToString();
             }
         }
@@ -524,16 +524,16 @@ public class LaunchManager : MonoBehaviourPunCallbacks
 
         if(!mapsLoaded)
         {
-            foreach (Map maps in maps)
+            foreach (Map mapData in maps)
             {
                 if(index != 2 || debug)
                 {
                     GameObject map = Instantiate(mapPrefab);
                     map.transform.SetParent(mapContent.transform);
                     map.transform.localScale = Vector3.one;
-                    string nameMap = maps.mapName;
-                    Sprite mapIconDisable = maps.mapPreview;
-                    int player = maps.maxPlayers;
+                    string nameMap = mapData.mapName;
+                    Sprite mapIconDisable = mapData.mapPreview;
+                    int player = mapData.maxPlayers;
                     map.GetComponent<MapButton>().Initialize(this, nameMap, player.ToString(), mapIconDisable);
                     if(index == 0) map.GetComponent<MapButton>().SetActive();
                 }
@@ -711,13 +711,13 @@ public class LaunchManager : MonoBehaviourPunCallbacks
     {
         if(!regionsLoaded)
         {
-            foreach (Region regions in regions)
+            foreach (Region regionData in regions)
             {
                 GameObject region = Instantiate(regionPrefab);
                 region.transform.SetParent(regionContent.transform);
                 region.transform.localScale = Vector3.one;
 
-                region.GetComponent<RegionButton>().Initialize(this, regions.region,  regions.location, regions.regionCode);
+                region.GetComponent<RegionButton>().Initialize(this, regionData.region,  regionData.location, regionData.regionCode);
             }
             regionsLoaded = true;
         }

@@ -183,21 +183,21 @@ public class LevelManager : MonoBehaviourPunCallbacks, IOnEventCallback {
             float x = Random.Range(spawn.transform.position.x - 0.5f, spawn.transform.position.x + 0.5f);
             float z = Random.Range(spawn.transform.position.z - 0.5f, spawn.transform.position.z + 0.5f);
 
-            Vector3 vector3 = new Vector3(x, spawn.transform.position.y, z);
+            Vector3 position = new Vector3(x, spawn.transform.position.y, z);
 
             if (useGroundCheck) {
                 Ray ray = new Ray();
-                ray.origin = vector3;
+                ray.origin = position;
                 ray.origin = new Vector3(ray.origin.x, ray.origin.y + 1, ray.origin.z);
 
                 ray.direction = Vector3.down;
                 RaycastHit hitInfo;
 
                 if (Physics.Raycast(ray, out hitInfo, 1000)) {
-                    vector3.y = hitInfo.point.y;
+                    position.y = hitInfo.point.y;
                 }
             }
-            return vector3;
+            return position;
     }
 
     public void Message(string text) {

@@ -37,8 +37,8 @@ public class MapButton : MonoBehaviour
 
     public void SetActive()
     {
-        MapButton[] allServers = FindObjectsOfType<MapButton>();
-        foreach (MapButton currentMap in allServers)
+        MapButton[] allMaps = FindObjectsOfType<MapButton>();
+        foreach (MapButton currentMap in allMaps)
         {
             currentMap.SetInactive();
         }

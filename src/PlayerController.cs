@@ -558,8 +558,8 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
                 //Crouch and CapsuleCollider
                 characterController.height = heightCurve.Evaluate(cam.transform.localPosition.y);
 
-                float centX = centerCurve.Evaluate(cam.transform.localPosition.y);
-                characterController.center = new Vector3(0, centX, 0);
+                float centerY = centerCurve.Evaluate(cam.transform.localPosition.y);
+                characterController.center = new Vector3(0, centerY, 0);
 
                 animator.SetFloat("Jump", characterController.velocity.y, dampTime, Time.deltaTime);
                 animator.SetFloat("Forward", y * run, dampTime, Time.deltaTime);

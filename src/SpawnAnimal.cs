@@ -43,9 +43,9 @@ public class SpawnAnimal : MonoBehaviourPunCallbacks, IOnEventCallback
                 return;
             }
 
-            int data  = (int)customData[0];
+            int viewId  = (int)customData[0];
             
-            PhotonView view = PhotonView.Find(data);
+            PhotonView view = PhotonView.Find(viewId);
 
             if (view == null)
             {
@@ -58,7 +58,7 @@ public class SpawnAnimal : MonoBehaviourPunCallbacks, IOnEventCallback
             // instance, so several clients can each spawn one.
             if (Vector3.Distance(tr.position, transform.position) < maxDist)
             {
-                Spawn(data);
+                Spawn(viewId);
             }
         }
 

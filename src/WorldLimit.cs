@@ -17,8 +17,8 @@ public class WorldLimit : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        PlayerController h = other.GetComponent<PlayerController>();
-        if (other.tag == "Player" && h.photonView.IsMine)
+        PlayerController player = other.GetComponent<PlayerController>();
+        if (other.tag == "Player" && player.photonView.IsMine)
         {
             fade.Play();
             Invoke("Teleport", 1.5f);
