@@ -279,7 +279,7 @@ namespace HandPhysicsExtenstions
 					AnimalController ac = hit.gameObject.GetComponent<AnimalController>();
 					if(ac != null)
 					{
-						ac.photonView.RPC("Target", RpcTarget.All, playerController.photonView.ViewID, 2);
+						ac.photonView.RPC("Target", RpcTarget.All, playerController.photonView.ViewID, (int)AnimalController.TypeTarget.Player);
                     }
 				}
 
