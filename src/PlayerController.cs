@@ -12,17 +12,17 @@ using UnityStandardAssets.CrossPlatformInput;
 
 public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
 {
-    [HeaderAttribute("Status")]
+    [Header("Status")]
     public float health = 100f;
     public float energy = 100f;
     public bool left = true;
     public bool canMove = true;
 
-    [HeaderAttribute("Status Settings")]
+    [Header("Status Settings")]
     public float burningDamage = -10f;
     public float energyRate = 1f;
 
-    [HeaderAttribute("States")]
+    [Header("States")]
     public bool isMine;
     public bool dead;
     public bool burning;
@@ -45,7 +45,7 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
     private float timeBurning;
     private float deadTime;
 
-    [HeaderAttribute("Head Settings")]
+    [Header("Head Settings")]
     public float aimTargetHeight;
     public float aimTargetDistance;
     public float aimPosDamp = 5f;
@@ -56,13 +56,13 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
     private float xAim;
     private float yAim;
 
-    [HeaderAttribute("Camera Settings")]
+    [Header("Camera Settings")]
     public float camPosDamp = 20f;
     public float camRotDamp = 20f;
     public float camHeight = 0.1f;
     public float camDistance = -0.15f;
 
-    [HeaderAttribute("Walk")]
+    [Header("Walk")]
     public float speedWalk = 2.5f;
     public float speedRun;
     public float jumpSpeed = 3.37f;
@@ -82,18 +82,18 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
     private float turn;
     public float dampTime = 0.1f;
 
-    [HeaderAttribute("Collider")]
+    [Header("Collider")]
     public AnimationCurve radiusCurve;
     public AnimationCurve heightCurve;
     public AnimationCurve centerCurve;
 
-    [HeaderAttribute("Mouse Look")]
+    [Header("Mouse Look")]
     public float sensitivityAim = 0.01f;
     public float sensitivityY = 1f;
     public float sensitivityRotateHead = 1f;
     public float invertYAxis = 1f;
 
-    [HeaderAttribute("Hands")]
+    [Header("Hands")]
     public GameObject hands;
     public GameObject foreamL;
     public GameObject foreamR;
@@ -141,7 +141,7 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
     bool rightAttached;
     bool mouseScrollWheelDisable;
 
-    [HeaderAttribute("Others")]
+    [Header("Others")]
     //Фотонные переменные
     public PhotonView photonView;
     public FullBodyBipedIK fullBodyBipedIK;
@@ -198,7 +198,7 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
     public PlayerSnapshots playerSnapshots;
     public VoiceBroadcastTrigger voiceBroadcastTrigger;
 
-    [HeaderAttribute("Cloths")]
+    [Header("Cloths")]
     public CharacterCloth characterCloth;
 
     [System.Serializable]
@@ -209,12 +209,12 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
 
     public ClothKit[] clothKits;
 
-    [HeaderAttribute("Nickname")]
+    [Header("Nickname")]
     public GameObject nicknameCanvas;
     public TMPro.TextMeshProUGUI nicknameText;
     private Camera cameraOther;
 
-    [HeaderAttribute("Damage")]
+    [Header("Damage")]
     public AudioSource audioSource;
 
     public AudioClip[] damageClips;
@@ -222,7 +222,7 @@ public class PlayerController : MonoBehaviourPunCallbacks, IPunObservable
     public AudioClip[] thirstClips;
     public AudioClip[] coldClips;
 
-    [HeaderAttribute("Crash Ragdoll")]
+    [Header("Crash Ragdoll")]
     public bool crashRagdoll;
     public float crashTime;
 
