@@ -156,7 +156,7 @@ public static class Scenes
         return row;
     }
 
-    // Scene 0: the menu with LaunchManager and every reference its jobs use.
+    // Scene 0: the menu with LaunchManager and every reference its scripts use.
     public static void BuildMenu()
     {
         var canvas = new GameObject("Canvas");

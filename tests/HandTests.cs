@@ -72,7 +72,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E1_BendingHandGrabsATouchedPickableAndReleaseRestoresItsLayers()
+    public void BendingHandGrabsATouchedPickableAndReleaseRestoresItsLayers()
     {
         var p = Player();
         var stone = Item("Stone");
@@ -109,7 +109,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E1_FingersIgnoreNonPickablesAndAFistGivesABodilessPickableABody()
+    public void FingersIgnoreNonPickablesAndAFistGivesABodilessPickableABody()
     {
         var p = Player();
         var finger = p.leftHandController.Parts.Fingers[0].Parts[0];
@@ -143,7 +143,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E1_AHeldItemBreaksFreeMoreEasilyWhileThePlayerWalks()
+    public void AHeldItemBreaksFreeMoreEasilyWhileThePlayerWalks()
     {
         var p = Player();
         var stone = Holding(p, "Stone");
@@ -175,7 +175,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E2_AHeldStoneHurtsAnotherPlayerAZombieAndAnAnimal()
+    public void AHeldStoneHurtsAnotherPlayerAZombieAndAnAnimal()
     {
         var p = Player();
         var stone = Holding(p, "Stone");
@@ -203,7 +203,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E2_AHeldStoneDamagesWoodABuildingPartAndBreaksALock()
+    public void AHeldStoneDamagesWoodABuildingPartAndBreaksALock()
     {
         var p = Player();
         var stone = Holding(p, "Stone");
@@ -234,7 +234,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E2_StonesSparkABoneOnFatMakesATorchAndAStickStaysInTheGround()
+    public void StonesSparkABoneOnFatMakesATorchAndAStickStaysInTheGround()
     {
         var p = Player();
         var stone = Holding(p, "Stone");
@@ -264,7 +264,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E2_HitsNeedSpeedControlAndAPauseAndSkipOwnOrDeadBodies()
+    public void HitsNeedSpeedControlAndAPauseAndSkipOwnOrDeadBodies()
     {
         var p = Player();
         var stone = Holding(p, "Stone");
@@ -302,7 +302,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E3_AFuseSlidesIntoItsSocketPowersTheFuseBoxAndPullingItOutCutsIt()
+    public void AFuseSlidesIntoItsSocketPowersTheFuseBoxAndPullingItOutCutsIt()
     {
         var p = Player();
         var box = Target("FuseBox", typeof(FuseBox)).GetComponent<FuseBox>();
@@ -340,7 +340,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E3_AnItemThatIsNotAttachableIsUsedUpAndCanSwitchAnObjectOn()
+    public void AnItemThatIsNotAttachableIsUsedUpAndCanSwitchAnObjectOn()
     {
         var p = Player();
         var target = Target("Generator", typeof(AttachObjectActivate)).GetComponent<AttachObjectActivate>();
@@ -369,7 +369,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E4_TheLocalPlayersTouchTakesOwnershipAndOnlyTheOwnerSimulates()
+    public void TheLocalPlayersTouchTakesOwnershipAndOnlyTheOwnerSimulates()
     {
         var p = Player();
         var ragdoll = Item("Ragdoll");
@@ -389,7 +389,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E4_GrabbingTakesAnItemAndLosingItLaterLetsGo()
+    public void GrabbingTakesAnItemAndLosingItLaterLetsGo()
     {
         var p = Player();
         var stone = Item("Stone");
@@ -407,7 +407,7 @@ public class HandTests : GameTest
     }
 
     [Fact]
-    public void E5_TheHandCameraFollowsItsTarget()
+    public void TheHandCameraFollowsItsTarget()
     {
         var p = Player();
         var cam = Child(null, "HandCamera", typeof(Camera)).AddComponent<HandPhysicsCamera>();

@@ -25,7 +25,7 @@ public class MenuTests : GameTest
     static int Panel(LaunchManager m) { return m.mainPanelManager.currentPanelIndex; }
 
     [Fact]
-    public void A1_StartConnectNamesThePlayerJoinsTheLobbyAndShowsTheMainPanel()
+    public void StartConnectNamesThePlayerJoinsTheLobbyAndShowsTheMainPanel()
     {
         var m = Menu(false);
         Assert.True(m.splashScreen.activeSelf);
@@ -40,7 +40,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A1_AFailedFirstConnectShowsPanel10AfterTwoSecondsAndConnectRetries()
+    public void AFailedFirstConnectShowsPanel10AfterTwoSecondsAndConnectRetries()
     {
         PhotonNetwork.Server.FailNextConnect = true;
         var m = Menu();
@@ -56,7 +56,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A1_A3_WithASaveContinueShowsAndContinueGameCreatesTheRoomAtThatPoint()
+    public void WithASaveContinueShowsAndContinueGameCreatesTheRoomAtThatPoint()
     {
         ES3.Save("PointSave", 2, "PointSave.es3");
         var m = Menu();
@@ -71,7 +71,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A2_RoomListUpdateListsEachRoomWithItsDetailsAndTheCounter()
+    public void RoomListUpdateListsEachRoomWithItsDetailsAndTheCounter()
     {
         var m = Menu();
         Room("Alpha", 1, true, "", new Player("A"), new Player("B"));
@@ -85,7 +85,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A2_RemovedAndClosedRoomsDropOutAndTheFiltersHideRows()
+    public void RemovedAndClosedRoomsDropOutAndTheFiltersHideRows()
     {
         var m = Menu();
         Room("Open", 0);
@@ -115,7 +115,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A3_CreateServerListsTheMapsAndCreatesTheRoomWithItsProperties()
+    public void CreateServerListsTheMapsAndCreatesTheRoomWithItsProperties()
     {
         var m = Menu();
         m.CreateServer(false);
@@ -140,7 +140,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A3_MaxPlayersStayWithinTheMapsRangeAndThePasswordClearsWhenOff()
+    public void MaxPlayersStayWithinTheMapsRangeAndThePasswordClearsWhenOff()
     {
         var m = Menu();
         m.debug = true;
@@ -169,7 +169,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A4_AServerButtonWithoutPasswordJoinsTheRoom()
+    public void AServerButtonWithoutPasswordJoinsTheRoom()
     {
         var m = Menu();
         Room("Alpha", 1);
@@ -184,7 +184,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A4_APasswordRoomAsksForThePasswordAndAFailedRandomJoinCreatesARoom()
+    public void APasswordRoomAsksForThePasswordAndAFailedRandomJoinCreatesARoom()
     {
         var m = Menu();
         Room("Locked", 0, true, "pw");
@@ -217,7 +217,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A4_AJoinThatFailsDisconnectsAndReloadsTheMenu()
+    public void AJoinThatFailsDisconnectsAndReloadsTheMenu()
     {
         var m = Menu();
         Room("Alpha", 0);
@@ -231,7 +231,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A5_TheLobbyListsPlayersFollowsEnteringAndLeavingAndTheMaster()
+    public void TheLobbyListsPlayersFollowsEnteringAndLeavingAndTheMaster()
     {
         var m = Menu();
         Player host = new Player("Host"), ann = new Player("Ann");
@@ -258,7 +258,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A6_StartGameLoadsTheChosenMapAndClosesTheLobby()
+    public void StartGameLoadsTheChosenMapAndClosesTheLobby()
     {
         var m = Menu();
         m.CreateServer(false);
@@ -276,7 +276,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A6_APasswordJoinerWhoBecomesMasterStartsThatRoomsMap()
+    public void APasswordJoinerWhoBecomesMasterStartsThatRoomsMap()
     {
         var m = Menu();
         var host = new Player("Host");
@@ -295,7 +295,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A7_LeavingTheRoomClearsThePlayerList()
+    public void LeavingTheRoomClearsThePlayerList()
     {
         var m = Menu();
         m.CreateServer(false);
@@ -311,7 +311,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A7_ARegionButtonStoresTheRegionAndReconnectsThere()
+    public void ARegionButtonStoresTheRegionAndReconnectsThere()
     {
         var m = Menu();
         m.OnRegionButtonClicked();
@@ -328,7 +328,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A7_TheStoredRegionIsUsedAndWithoutOneTheBestPingedRegion()
+    public void TheStoredRegionIsUsedAndWithoutOneTheBestPingedRegion()
     {
         PlayerPrefs.SetString("region", "cn");
         Menu();
@@ -341,7 +341,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void A8_QuitAsksTheApplicationToQuit()
+    public void QuitAsksTheApplicationToQuit()
     {
         Menu(false).Quit();
         Assert.True(Application.quitRequested);

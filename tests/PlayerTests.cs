@@ -29,7 +29,7 @@ public class PlayerTests : GameTest
     static void Gone(params UnityEngine.Object[] objects) { Assert.All(objects, o => Assert.True(o == null)); }
 
     [Fact]
-    public void D1_MinePlayerHidesHeadAndSendsClothes_RemotePlayerIsStrippedAndShowsItsNickname()
+    public void MinePlayerHidesHeadAndSendsClothes_RemotePlayerIsStrippedAndShowsItsNickname()
     {
         var pc = Player();
         Assert.True(pc.isMine);
@@ -58,7 +58,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void D2_AxesWalkShiftRunsAndDrainsEnergyOutOfWaterEnergyRecoversJumpAndCrouch()
+    public void AxesWalkShiftRunsAndDrainsEnergyOutOfWaterEnergyRecoversJumpAndCrouch()
     {
         var pc = Player();
         Vector3 start = pc.transform.position;
@@ -102,7 +102,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void D2_RunningStopsBelowOneEnergyUntilAboveThirty_InWaterOnlyInsideALayer4Trigger()
+    public void RunningStopsBelowOneEnergyUntilAboveThirty_InWaterOnlyInsideALayer4Trigger()
     {
         var pc = Player();
         pc.energy = 0.5f;
@@ -129,7 +129,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void D3_SwitchingHandsAndHeadAimWithCameraFollowingTheHead()
+    public void SwitchingHandsAndHeadAimWithCameraFollowingTheHead()
     {
         var pc = Player();
         pc.looksAtHands = true; // the aim drifts toward the active (left) hand from the start
@@ -155,7 +155,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void D4_FireBurnsHealthEachSecondUntilLeft_ExplosionKills()
+    public void FireBurnsHealthEachSecondUntilLeft_ExplosionKills()
     {
         var pc = Player();
         var fire = Trigger("Fire");
@@ -176,7 +176,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void D5_BoneHitReactsAndDamages_ZeroHealthDiesAsAPickableRagdoll()
+    public void BoneHitReactsAndDamages_ZeroHealthDiesAsAPickableRagdoll()
     {
         var pc = Player();
         pc.photonView.RPC("DamageCollision", RpcTarget.All, Vector3.forward, Vector3.up, 99, 10f, -30f);
@@ -204,7 +204,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void D6_SetClothesStitchesTheKitOntoTheSkeletonByBoneNames()
+    public void SetClothesStitchesTheKitOntoTheSkeletonByBoneNames()
     {
         Player();
         var other = Remote(out _);
@@ -221,7 +221,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void D7_WalkingPlaysSurfaceStepsByDistanceAndLandingPlaysALandSound()
+    public void WalkingPlaysSurfaceStepsByDistanceAndLandingPlaysALandSound()
     {
         var pc = Player();
         AudioSource audio = pc.audioSource;
@@ -244,7 +244,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void D8_WorldLimitFadesAndTeleportsTheLocalPlayerOnly()
+    public void WorldLimitFadesAndTeleportsTheLocalPlayerOnly()
     {
         var pc = Player();
         var other = Remote(out _);
@@ -272,7 +272,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void D9_MaintainHeightPushesTheBodyTowardItsHoverHeight()
+    public void MaintainHeightPushesTheBodyTowardItsHoverHeight()
     {
         var body = new GameObject("Body");
         body.AddComponent<Rigidbody>().useGravity = false;

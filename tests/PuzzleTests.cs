@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Scenes;
 
-// F1-F7: puzzles built as their scenes hold them, wired by the RPC names their senders use.
+// Puzzles built as their scenes hold them, wired by the RPC names their senders use.
 public class PuzzleTests : GameTest, IDisposable
 {
     // Every RPC a puzzle sends found its [PunRPC] method with matching arguments (PUN logs an error otherwise).
@@ -70,7 +70,7 @@ public class PuzzleTests : GameTest, IDisposable
     static Rigidbody Held(Component c) { var r = c.GetComponent<Rigidbody>(); r.isKinematic = true; return r; }
 
     [Fact]
-    public void F1_KeyLeverButtonAndTriggerOpenDoorGermDoorAndWoodenGate()
+    public void KeyLeverButtonAndTriggerOpenDoorGermDoorAndWoodenGate()
     {
         var door = Make<Door>(typeof(Rigidbody));
         door.doorRigidbody = Held(door);
@@ -93,7 +93,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F1_ValveMovesTheDoorWithinLimitsAndALockHitDropsTheShackle()
+    public void ValveMovesTheDoorWithinLimitsAndALockHitDropsTheShackle()
     {
         var valve = Add<ValveDoor>(null, "Valve");
         valve.door = Child(null, "Door").transform;
@@ -130,7 +130,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F2_LeverWaitsForTheFuseBoxThenDrivesTheTunnelGateControlBox()
+    public void LeverWaitsForTheFuseBoxThenDrivesTheTunnelGateControlBox()
     {
         var box = Make<TunnelGateControlBox>();
         box.meshRenderer = Mesh(box.gameObject);
@@ -164,7 +164,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F2_CounterFreesItsObjectWhenTheLeverStatesAddUp()
+    public void CounterFreesItsObjectWhenTheLeverStatesAddUp()
     {
         var counter = Make<LeverSwitherCounter>(typeof(Rigidbody));
         var body = Held(counter);
@@ -187,7 +187,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F2_SwitchesButtonsAndTriggersDriveAnimations()
+    public void SwitchesButtonsAndTriggersDriveAnimations()
     {
         Room();
         var sw = Make<AnimationSwitch>(typeof(Animator));
@@ -281,7 +281,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F3_ClockCodeBeforeTenIsFourDigitsAndOpensTheDoorAndDisarmsTheBomb()
+    public void ClockCodeBeforeTenIsFourDigitsAndOpensTheDoorAndDisarmsTheBomb()
     {
         var lk = CodeLock();
         Rpc(clock, "SetClock", 9f, 5f);
@@ -313,7 +313,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F3_WrongCodeShowsErrorAndTheBombExplodes()
+    public void WrongCodeShowsErrorAndTheBombExplodes()
     {
         Room();
         var lk = CodeLock();
@@ -332,7 +332,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F4_WrenchTimeOnBothBoltsDropsThemAndTheSewerFalls()
+    public void WrenchTimeOnBothBoltsDropsThemAndTheSewerFalls()
     {
         var quest = Make<QuestSewerage>();
         quest.triggerWall = Child(null, "Wall");
@@ -405,7 +405,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F5_ClampedBatteryStartsTheBoatWithTheKeyAndTheGasLeverSendsItOff()
+    public void ClampedBatteryStartsTheBoatWithTheKeyAndTheGasLeverSendsItOff()
     {
         var level = Level();
         var boat = Dock(15);
@@ -440,7 +440,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F5_AFlatBatteryDrainsToZeroAndTheBoatDoesNotStart()
+    public void AFlatBatteryDrainsToZeroAndTheBoatDoesNotStart()
     {
         var boat = Dock(1);
         Enter(clamps[0], poles[0]);
@@ -452,7 +452,7 @@ public class PuzzleTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void F6_KickstartedTractorMovesInGearAndCrashesThroughTheGarageGate()
+    public void KickstartedTractorMovesInGearAndCrashesThroughTheGarageGate()
     {
         var t = Make<TractorController>(typeof(Rigidbody), typeof(HDAdditionalLightData));
         var g = t.gameObject;
@@ -508,7 +508,7 @@ public class PuzzleTests : GameTest, IDisposable
     void Hit(Charge c, Collider by, float speed) => c.SendMessage("OnCollisionEnter", new Collision(by, new Vector3(0, speed, 0)));
 
     [Fact]
-    public void F7_FireTubeRepeatsTimelinePlaysOnceAndChargeStaysLitAfterTheLastHit()
+    public void FireTubeRepeatsTimelinePlaysOnceAndChargeStaysLitAfterTheLastHit()
     {
         var tube = Make<FireTube>();
         (tube.timeStart, tube.timeRestart) = (1, 3);
