@@ -30,9 +30,7 @@ public static class ES3
     {
         JsonObject file = Read(filePath) ?? new JsonObject();
         file[key] = new JsonObject { ["__type"] = typeof(T).Name, ["value"] = ToNode(value) };
-        string path = PathOf(filePath);
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
-        File.WriteAllText(path, file.ToJsonString(Indented));
+        SaveRaw(file.ToJsonString(Indented), filePath);
     }
 
     public static T Load<T>(string key, string filePath = DefaultFile)
@@ -56,8 +54,9 @@ public static class ES3
 
     public static void SaveRaw(string str, string filePath = DefaultFile)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(PathOf(filePath)));
-        File.WriteAllText(PathOf(filePath), str);
+        string path = PathOf(filePath);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, str);
     }
 
     public static bool KeyExists(string key, string filePath = DefaultFile)
